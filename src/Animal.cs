@@ -692,5 +692,6 @@ public class Animal : LivingThing
         NORMAL,
         SCARED,
         ANGRY,
+        EATING,
     }
 }

@@ -349,7 +349,7 @@ public class InGame : GameMode
         return string.Format("{0:D2}:{1:D2}", hourInt, minuteInt);
     }
 
-    public IEnumerator startNewGame(bool isTutorialEnabled)
+    public IEnumerator startNewGame(bool isTutorialEnabled = false)
     {
         Tutorial.instance.isEnabled = isTutorialEnabled;
         PleaseWaitDialog.showDialog(Localize.text("Please wait while a random map is created."));
@@ -506,7 +506,7 @@ public class InGame : GameMode
         // stood on when the arrow left. An animal that moved away always counts as a miss.
         if (Common.random(0, 99) < player.bowSkill && animal.tile == targetTile)
         {
-            animal.kill();
+            animal.kill(false);
             animal = null;
         }
         else
@@ -520,7 +520,7 @@ public class InGame : GameMode
         Item item = player.getItem(ItemType.find("Arrow"), ui.inventory.containerItems);
         if (item != null)
         {
-            if (!item.deplete())
+            if (!item.deplete(1))
             {
                 item.setLocation(targetTile);
             }

@@ -461,7 +461,7 @@ public class Item : ItemLocation {
     // --. consume the item itself
     adjustMetersForConsumption(this);
 
-    if(type.itemId == (int) ItemTypeId.TIME_TIKI_ID) {
+    if(type.itemId == 102) {
       InGame.instance.energyBarTime = InGame.instance.gameTime;
       InGame.instance.player.energyIndicator.gameObject.SetActive(true);
       InGame.instance.ui.checkForLowHealthNotice();

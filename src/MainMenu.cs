@@ -106,7 +106,7 @@ public class MainMenu : GameMode
 			{
 				Analytics.CustomEvent("startupDataFailed", eventParams);
 				Debug.LogError("Failed to get startup data.");
-				ServerTime.setTimestampFromServer();
+				ServerTime.setTimestampFromServer(0);
 				Game.instance.loading.hide();
 				return;
 			}

@@ -390,7 +390,7 @@ public static class Map
             {
                 tempPoint = new Vector2int(x, y);
                 // Check if we've declared a land tile yet and also our chance.
-                if (Tile.getAt(x, y).terrain != TileTerrain.NONE && Random.Range(0, SECONDARY_GROW_CHANCE) < growChance && isValidLandTile(tempPoint) && Tile.hexDistanceBetweenPoints(point, new Vector2int(x, y), false) == 1)
+                if (Tile.getAt(x, y).terrain != TileTerrain.GRASS && Random.Range(0, SECONDARY_GROW_CHANCE) < growChance && isValidLandTile(tempPoint) && Tile.hexDistanceBetweenPoints(point, new Vector2int(x, y), false) == 1)
                 {
                     mapGrowPoint(tempPoint, growChance - WATER_BORDER);
                 }

@@ -635,7 +635,7 @@ public class PlayerCharacter : LivingThing
             // has a valid direction.
             if (moveDir == 0) moveDir = 1;
 
-            if (node.tile.getTerrainMovement(false) > 0f)
+            if (node.tile.getTerrainMovement(false, false) > 0f)
             {
                 goal = node.tile.pixelCoord;
                 
@@ -697,7 +697,7 @@ public class PlayerCharacter : LivingThing
         
         Animal animal = goalTile.animalNearTile;
         
-        if (animal != null && animal.mood == Mood.HAPPY && !doIgnoreAnimal)
+        if (animal != null && animal.mood == Animal.Mood.NORMAL && !doIgnoreAnimal)
         {
             selectedAnimal = animal;
            goalTile = tile;

@@ -254,7 +254,7 @@ public class Tile : ItemLocation
             return -1;
 
         // An eating animal blocks the tile for the player, but only while it is eating.
-        if (animal != null && animal.mood == Animal.Moods.EATING)
+        if (animal != null && animal.mood == Animal.Mood.EATING)
             return 0;
 
         switch(terrain)

@@ -1,0 +1,8 @@
+/// <summary>
+/// Developer panel: a screen with the log of Unity messages. Game hides it at start; a three-finger
+/// touch opens it where TouchInput allows.
+/// </summary>
+public class DevPanel : GameMode
+{
+	public DevPanelLog log;
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// A path search node's list.
+/// </summary>
+public enum NodeType
+{
+	OPENED,
+	CLOSED,
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// One variant of a SoundData.
+/// </summary>
+[System.Serializable]
+public class SoundClip
+{
+	public AudioClip clip;
+}

@@ -1,0 +1,4 @@
+public enum StatType
+{
+	HOURS_SLEPT,
+}

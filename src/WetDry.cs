@@ -1,0 +1,6 @@
+public enum WetDry
+{
+	DRY,
+	SHALLOW_WATER,
+	DEEP_WATER,
+}

@@ -1,0 +1,27 @@
+// Stand-in for the Unity engine (UnityEngine.Debug, LogType): writes to the console and raises
+// Application.logMessageReceived.
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+
+	public static class Debug
+	{
+		public static void Log(object message) { Write(LogType.Log, message, ""); }
+		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), ""); }
+		public static void LogWarning(object message) { Write(LogType.Warning, message, ""); }
+		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, ""); }
+		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), ""); }
+		public static void LogError(object message) { Write(LogType.Error, message, ""); }
+		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), ""); }
+		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? ""); }
+
+		static void Write(LogType type, object message, string stackTrace)
+		{
+			string text = message == null ? "Null" : message.ToString();
+			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+			Application.RaiseLogMessage(text, stackTrace, type);
+		}
+	}
+}
