@@ -66,7 +66,7 @@ namespace Host
 						}
 						break;
 					case "drag":
-						drag(find(args[0]), find(args[1]));
+						drag(args[0], args[1]);
 						break;
 					case "wait":
 						frames = float.Parse(args[0], CultureInfo.InvariantCulture);
@@ -83,7 +83,7 @@ namespace Host
 			}
 			catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is OverflowException || e is InvalidCastException)
 			{
-				output.AppendLine(e.Message);
+				output.AppendLine(e is IndexOutOfRangeException ? "missing arguments: " + line : e.Message);
 			}
 			catch (TargetInvocationException e)
 			{
@@ -144,27 +144,38 @@ namespace Host
 			EngineLoop.SendPointer(collider, PointerEventType.Up, tile.transform.position);
 		}
 
-		// Presses the source, drags it out over the target and releases it there (the release goes to the pressed object).
-		void drag(GameObject source, GameObject target)
+		// Presses the source and drags it out (which may show the drop targets), enters the target and releases there
+		// (the release goes to the pressed object, as in Unity).
+		void drag(string sourceName, string targetName)
 		{
+			GameObject source = find(sourceName);
 			Vector3 from = source.transform.position;
-			Vector3 to = target.transform.position;
 			EngineLoop.SendPointer(source, PointerEventType.Enter, from);
 			EngineLoop.SendPointer(source, PointerEventType.Down, from);
 			EngineLoop.SendPointer(source, PointerEventType.BeginDrag, from);
-			EngineLoop.SendPointer(source, PointerEventType.Drag, to);
-			EngineLoop.SendPointer(source, PointerEventType.Exit, to);
-			EngineLoop.SendPointer(target, PointerEventType.Enter, to);
+			EngineLoop.SendPointer(source, PointerEventType.Drag, from);
+			EngineLoop.SendPointer(source, PointerEventType.Exit, from);
+			GameObject target = find(targetName, false);
+			Vector3 to = target == null ? from : target.transform.position;
+			if (target != null)
+			{
+				EngineLoop.SendPointer(target, PointerEventType.Enter, to);
+			}
 			EngineLoop.SendPointer(source, PointerEventType.Up, to);
 			EngineLoop.SendPointer(source, PointerEventType.EndDrag, to);
+			if (target == null)
+			{
+				throw new ArgumentException("no active object " + targetName + " (released without a target)");
+			}
 			EngineLoop.SendPointer(target, PointerEventType.Exit, to);
 		}
 
 		// The n-th active object of that name (Name#n), in hierarchy order.
-		static GameObject find(string nameAndIndex)
+		static GameObject find(string nameAndIndex, bool isRequired = true)
 		{
 			(string name, int index) = numbered(nameAndIndex);
-			return active().Where(go => go.name == name).ElementAtOrDefault(index) ?? throw new ArgumentException("no active object " + nameAndIndex);
+			GameObject found = active().Where(go => go.name == name).ElementAtOrDefault(index);
+			return found != null || !isRequired ? found : throw new ArgumentException("no active object " + nameAndIndex);
 		}
 
 		static (string, int) numbered(string text)

@@ -24,8 +24,8 @@ namespace Host
 		// Lengths of the arrays that the code indexes, by field name; other arrays of scene objects start empty.
 		static readonly Dictionary<string, int> lengths = new Dictionary<string, int>
 		{
-			{ "saveSlots", 4 }, { "inventorySlots", 6 }, { "openedItemSlots", 12 }, { "openedItemTabs", 6 }, { "itemAnchors", 7 },
-			{ "walkingFlipBook", 6 }, { "difficultyLocks", 4 }, { "testEnvironmentLabels", 2 }, { "avatarImages", 1 }, { "hutBackgrounds", 1 },
+			{ "inventorySlots", 6 }, { "openedItemSlots", 8 }, { "openedItemTabs", 6 }, { "itemAnchors", 7 }, { "walkingFlipBook", 6 },
+			{ "avatarImages", 1 }, { "hutBackgrounds", 1 },
 		};
 
 		static readonly string[] soundNames =
@@ -43,9 +43,10 @@ namespace Host
 
 		/// <summary>
 		/// Settings, resources, the scene under an inactive root, then activation and two seconds of frames. With
-		/// saveFolder null the PlayerPrefs and the server stand-in live in memory only.
+		/// saveFolder null the PlayerPrefs and the server stand-in live in memory only. A fixed seed makes the same typed
+		/// commands (or test) meet the same island.
 		/// </summary>
-		public static GameObject Build(string saveFolder)
+		public static GameObject Build(string saveFolder, int seed = 1)
 		{
 			resetStatics();
 			if (saveFolder != null)
@@ -63,8 +64,7 @@ namespace Host
 			SystemInfo.systemMemorySize = 3072;
 			SystemInfo.graphicsMemorySize = 1024;
 			SystemInfo.processorCount = 8;
-			// A fixed seed, so that the same typed commands (or test) meet the same island.
-			UnityEngine.Random.InitState(1);
+			UnityEngine.Random.InitState(seed);
 
 			prefabs = add(null, "Prefabs").transform;
 			prefabs.gameObject.SetActive(false);
