@@ -260,6 +260,8 @@ namespace Host
 			game.devPanel = add<DevPanel>(canvas.transform, "Dev Panel");
 			fill(game.devPanel);
 			button(game.devPanel.transform, "Close Button", game.devPanel, "hide");
+			button(game.devPanel.transform, "Journal Button", game.devPanel, "journalClicked");
+			button(game.devPanel.transform, "Jump Ahead Button", game.inGame, "jumpAheadTime", 60);
 
 			game.transform.SetAsLastSibling();
 			add(root, "FB Functions", typeof(FBFunctions));

@@ -724,7 +724,7 @@ public class Item : ItemLocation {
         // the items that changed.
         List<Item> itemsToSave = new List<Item>(allItems);
 
-        // only save items on ground (or in inner containers of other items on the ground) and not drawings on screen...
+        // only save items on ground (or in inner containers of other items on the ground, the inventory or the hut) and not drawings on screen...
         if(tableName == Item.TABLE_NAME_NON_OBSTACLE) {
           List<Item> matchingItems = new List<Item>();
           foreach(Item item in allItems) {
@@ -735,6 +735,7 @@ public class Item : ItemLocation {
           }
 
           matchingItems.AddRange(getItemsRecursively(InGame.instance.ui.inventory));
+          matchingItems.AddRange(getItemsRecursively(InGame.instance.hut));
 
           foreach(Item item in matchingItems) {
             itemsToSave.Remove(item);
