@@ -16,13 +16,10 @@ namespace UnityEngine
 		public override string name { get => go.name; set => go.name = value; }
 		public string tag { get => go.tag; set => go.tag = value; }
 
-		public bool CompareTag(string tag) => go.CompareTag(tag);
 		public T GetComponent<T>() => go.GetComponent<T>();
 		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T[] GetComponents<T>() => go.GetComponents<T>();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
 	}
 
@@ -70,14 +67,6 @@ namespace UnityEngine
 			EngineLoop.routines.Add(c);
 			c.Step();
 			return c;
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null)
-			{
-				routine.done = true;
-			}
 		}
 
 		public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);

@@ -31,7 +31,6 @@ namespace UnityEngine
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public RenderTexture targetTexture { get; set; }
 
-		public void Render() { }
 	}
 
 	public class AudioSource : Behaviour
@@ -91,7 +90,6 @@ namespace UnityEngine
 		readonly Dictionary<string, int> integers = new Dictionary<string, int>();
 
 		public void SetInteger(string name, int value) { integers[name] = value; }
-		public int GetInteger(string name) => integers.TryGetValue(name, out int value) ? value : 0;
 	}
 
 	public class Collider2D : Behaviour

@@ -49,8 +49,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool CompareTag(string tag) => this.tag == tag;
-
 		internal void Attach(Component c)
 		{
 			c.go = this;
@@ -90,7 +88,6 @@ namespace UnityEngine
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 		public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 		public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
@@ -112,18 +109,6 @@ namespace UnityEngine
 					child.gameObject.Collect(found, includeInactive);
 				}
 			}
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parentT)
-			{
-				foreach (T c in t.gameObject.components.OfType<T>())
-				{
-					return c;
-				}
-			}
-			return default;
 		}
 
 		// A name with slashes is a path: "a/b" is a child b of an object a; a leading slash anchors it at a root.

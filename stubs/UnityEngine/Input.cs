@@ -6,7 +6,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -17,7 +16,6 @@ namespace UnityEngine
 
 		public static int touchCount => current.Length;
 		public static Touch[] touches => (Touch[])current.Clone();
-		public static Touch GetTouch(int index) => current[index];
 		public static Vector3 mousePosition { get; set; }
 
 		/// <summary>Stand-in only: the touches of the coming frames.</summary>

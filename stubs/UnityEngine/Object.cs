@@ -12,8 +12,6 @@ namespace UnityEngine
 
 		public virtual string name { get; set; } = "";
 
-		public int GetInstanceID() => id;
-
 		static bool Alive(Object o) => o is object && !o.destroyed;
 
 		public static bool operator ==(Object a, Object b) => a is null ? !Alive(b) : b is null ? !Alive(a) : ReferenceEquals(a, b);

@@ -113,8 +113,6 @@ namespace UnityEngine
 
 		internal List<Transform> siblings => parentT?.children ?? EngineLoop.roots;
 
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 		public int GetSiblingIndex() => siblings.IndexOf(this);
 
 		public void SetSiblingIndex(int index)
@@ -126,17 +124,6 @@ namespace UnityEngine
 
 		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-		// A direct child by name, or a path of names separated by slashes.
-		public Transform Find(string n)
-		{
-			Transform t = this;
-			foreach (string part in n.Split('/'))
-			{
-				t = t?.children.Find(c => c.name == part);
-			}
-			return t;
-		}
 
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
@@ -172,7 +159,6 @@ namespace UnityEngine
 			set => localPosition = new Vector3(value.x, value.y, localPosition.z);
 		}
 
-		public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 
 		public Vector2 offsetMin
 		{
