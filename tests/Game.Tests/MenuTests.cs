@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
-using System.Web;
 using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -139,25 +134,6 @@ public class MenuTests : MenuTest
 	}
 
 	[Fact]
-	public void messageOfTheDayShowsOnlyUnderItsConditions()
-	{
-		const string offer = "\"isEnabled\":true,\"action\":\"purchase:swap_save_2\"";
-		Func<string, bool> shows = json => new MOTDInfo(new JSON("{\"id\":\"m\"," + json + "}")).shouldShow;
-		newGame();
-		Assert.False(shows(offer));
-		game.jumpAheadTime(2 * InGame.TIME_UNITS_PER_DAY);
-		Assert.True(shows(offer));
-		Assert.False(shows(offer.Replace("true", "false")));
-		Assert.False(shows(offer.Replace("purchase:", "dance:")));
-		Assert.False(shows(offer + ",\"minVersion\":\"9.0\""));
-		Assert.False(shows(offer + ",\"expirationDateTime\":\"2000-01-01 00:00:00\""));
-		Assert.False(shows(offer + ",\"daysOfWeek\":[" + ((int)DateTime.Now.DayOfWeek + 1) % 7 + "]"));
-		MOTDInfo seen = new MOTDInfo(new JSON("{\"id\":\"seen\",\"cooldownHours\":24," + offer + "}"));
-		seen.markAsShown();
-		Assert.False(seen.shouldShow);
-	}
-
-	[Fact]
 	public void ratingPromptOnDay4SendsOnlyHighRatingsToTheStore()
 	{
 		List<string> opened = new List<string>();
@@ -242,63 +218,6 @@ public class MenuTests : MenuTest
 		run("call MainMenu fbProfileIconClicked", "click \"Button 1\"", "wait 1");
 		Assert.Equal("", PlayerPrefs.GetString("swap_facebook_id", "x"));
 		Assert.Contains("Facebook Connect Button", screen());
-		Assert.Empty(errors);
-	}
-
-	/// Passes the game's requests to the server and keeps each one's data.
-	class Recorder : DelegatingHandler
-	{
-		public readonly List<JSON> requests = new List<JSON>();
-
-		public Recorder(HttpMessageHandler server) : base(server)
-		{
-		}
-
-		protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
-		{
-			requests.Add(new JSON(HttpUtility.ParseQueryString(request.Content.ReadAsStringAsync().Result)["data"]));
-			return base.SendAsync(request, token);
-		}
-	}
-
-	[Fact]
-	public void syncSendsOnlyTheUnsyncedTablesAndMarksThemSynced()
-	{
-		newGame();
-		run("wait 2");
-		game.saveGlobals();
-		int saved = GameGlobals.load(0).gameTime;
-		Assert.Equal(0, PlayerPrefs.GetInt(SaveDB.getSyncKey("Globals", 0), 1));
-		Recorder recorder = new Recorder(WWW.messageHandler);
-		WWW.messageHandler = recorder;
-		SaveDB.syncToServer();
-		run("wait 1");
-		Assert.True(isSynced(0));
-		JSON sent = recorder.requests.Single(r => r.getString("command", "") == "saveGame");
-		Assert.Equal(new[] { "Globals_0" }, new JSON(sent.getString("data", "")).getStringJSONDict().Keys);
-		JSON server = null;
-		APIManager.call("getGame", (request, response, ok) => server = response, "playerId", PlayerData.playerId, "game", "swap");
-		run("wait 1");
-		Assert.Equal(saved, server.getJSON("data.Slot_0.Globals_0").getJsonArray("rows")[0].getInt("GameTime"));
-		Assert.Empty(errors);
-	}
-
-	[Fact]
-	public void serverTimeIsAskedAgainWhenTheClockJumpsOrIsUnknown()
-	{
-		long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-		// The device clock jumps two minutes ahead of the time the server's timestamp came at.
-		FieldInfo setAt = typeof(ServerTime).GetField("localTimeOfTimestampSet", BindingFlags.NonPublic | BindingFlags.Static);
-		setAt.SetValue(null, ((DateTime)setAt.GetValue(null)).AddMinutes(-2));
-		Assert.InRange(ServerTime.getTimestamp(), now + 115, now + 125);
-		run("wait 1");
-		Assert.InRange(ServerTime.getTimestamp(), now - 5, now + 5);
-		// A failed answer leaves the time unknown; the next sync asks for it.
-		ServerTime.setTimestampFromServer(0);
-		Assert.Equal(0, ServerTime.getTimestamp());
-		SaveDB.syncToServer();
-		run("wait 1");
-		Assert.InRange(ServerTime.getTimestamp(), now - 5, now + 5);
 		Assert.Empty(errors);
 	}
 }

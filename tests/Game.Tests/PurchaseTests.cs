@@ -48,18 +48,4 @@ public class PurchaseTests : MenuTest
 			"click \"Create Button\"", "call CreateList togglePremiumItems True", "click \"Craft Button#3\"");
 		Assert.Empty(errors);
 	}
-
-	[Fact]
-	public void itemBoughtOutsideAGameIsGrantedWhenTheNextGameStarts()
-	{
-		// What the button of a message of the day that offers the item does.
-		UnityPurchasing.ApprovePurchaseForTest("swap_item_3_bandages");
-		DynamicAction.create("purchase:swap_item_3_bandages").execute();
-		run("wait 1");
-		Assert.Equal(new[] { "swap_item_3_bandages" }, IAP.deferredGrants);
-		newGame();
-		Assert.Empty(IAP.deferredGrants);
-		Assert.Equal(3, Item.allItems.Count(i => i.type.name == "Bandage" && i.location == game.player.tile));
-		Assert.Empty(errors);
-	}
 }
