@@ -57,17 +57,23 @@ public class PlayTests : GameTest
 	public void eatingDrinkingAndHealingFillTheMeters()
 	{
 		newGame();
-		player.nutrition = player.hydration = player.health = 50;
 		give("Berries");
 		Item.create(ItemType.find("Fresh Water"), null).setLocation(give("Plastic Bottle"));
 		give("Bandage");
-		run("click Berries", "click \"Plastic Bottle\"", "click Bandage", "click \"Inventory Button\"");
+		give("Energy Bar");
+		run("click Berries", "click \"Plastic Bottle\"", "click Bandage", "click \"Energy Bar\"");
+		player.nutrition = player.hydration = player.health = 50;
+		run("click \"Inventory Button\"");
 		run("drag Berries \"Status Meters Glow\"");
 		Assert.Equal((60, 55), (player.nutrition, player.hydration));
 		run("drag \"Plastic Bottle\" \"Status Meters Glow\"");
-		Assert.Equal(80, player.hydration);
+		// 25 more, less the thirst of the drag's game minutes.
+		Assert.InRange(player.hydration, 79, 80);
 		run("drag Bandage \"Status Meters Glow\"");
 		Assert.Equal(75, player.health);
+		// An energy bar gives extra energy.
+		run("drag \"Energy Bar\" \"Status Meters Glow\"");
+		Assert.True(player.isEnergetic);
 		Assert.Empty(errors);
 	}
 
