@@ -58,28 +58,52 @@ public static class Common
 		return min + (max - min) * (0.5f + 0.5f * Mathf.Sin(Time.time * speed + offset));
 	}
 
-	public static void setX(Transform t, float x, Space space)
+	static Vector3 getPosition(Transform t, Space space)
+	{
+		return space == Space.World ? t.position : t.localPosition;
+	}
+
+	static void setPosition(Transform t, Vector3 position, Space space)
 	{
 		if (space == Space.World)
 		{
-			t.position = new Vector3(x, t.position.y, t.position.z);
+			t.position = position;
 		}
 		else
 		{
-			t.localPosition = new Vector3(x, t.localPosition.y, t.localPosition.z);
+			t.localPosition = position;
 		}
+	}
+
+	static Vector3 getEulerAngles(Transform t, Space space)
+	{
+		return space == Space.World ? t.eulerAngles : t.localEulerAngles;
+	}
+
+	static void setEulerAngles(Transform t, Vector3 angles, Space space)
+	{
+		if (space == Space.World)
+		{
+			t.eulerAngles = angles;
+		}
+		else
+		{
+			t.localEulerAngles = angles;
+		}
+	}
+
+	public static void setX(Transform t, float x, Space space)
+	{
+		Vector3 position = getPosition(t, space);
+		position.x = x;
+		setPosition(t, position, space);
 	}
 
 	public static void setZ(Transform t, float z, Space space = Space.Self)
 	{
-		if (space == Space.World)
-		{
-			t.position = new Vector3(t.position.x, t.position.y, z);
-		}
-		else
-		{
-			t.localPosition = new Vector3(t.localPosition.x, t.localPosition.y, z);
-		}
+		Vector3 position = getPosition(t, space);
+		position.z = z;
+		setPosition(t, position, space);
 	}
 
 	/// <summary>
@@ -87,38 +111,21 @@ public static class Common
 	/// </summary>
 	public static void set2DPos(Transform t, Vector2 pos, Space space)
 	{
-		if (space == Space.World)
-		{
-			t.position = new Vector3(pos.x, pos.y, t.position.z);
-		}
-		else
-		{
-			t.localPosition = new Vector3(pos.x, pos.y, t.localPosition.z);
-		}
+		setPosition(t, new Vector3(pos.x, pos.y, getPosition(t, space).z), space);
 	}
 
 	public static void setZRotation(Transform t, float degrees, Space space = Space.Self)
 	{
-		if (space == Space.World)
-		{
-			t.eulerAngles = new Vector3(t.eulerAngles.x, t.eulerAngles.y, degrees);
-		}
-		else
-		{
-			t.localEulerAngles = new Vector3(t.localEulerAngles.x, t.localEulerAngles.y, degrees);
-		}
+		Vector3 angles = getEulerAngles(t, space);
+		angles.z = degrees;
+		setEulerAngles(t, angles, space);
 	}
 
 	public static void setYRotation(Transform t, float degrees, Space space)
 	{
-		if (space == Space.World)
-		{
-			t.eulerAngles = new Vector3(t.eulerAngles.x, degrees, t.eulerAngles.z);
-		}
-		else
-		{
-			t.localEulerAngles = new Vector3(t.localEulerAngles.x, degrees, t.localEulerAngles.z);
-		}
+		Vector3 angles = getEulerAngles(t, space);
+		angles.y = degrees;
+		setEulerAngles(t, angles, space);
 	}
 
 	/// <summary>

@@ -13,9 +13,6 @@ public class EdgeSlider : MonoBehaviour
 
 	private bool isInitialized;
 	private Vector3 shownPosition;
-	private Vector3 fromPosition;
-	private Vector3 toPosition;
-	private float elapsed = SLIDE_TIME;
 
 	public void slide(bool show)
 	{
@@ -24,18 +21,8 @@ public class EdgeSlider : MonoBehaviour
 			shownPosition = transform.localPosition;
 			isInitialized = true;
 		}
-		fromPosition = transform.localPosition;
-		toPosition = show ? shownPosition : shownPosition + new Vector3(hiddenOffset.x, hiddenOffset.y, 0);
-		elapsed = 0;
-	}
-
-	void Update()
-	{
-		if (elapsed >= SLIDE_TIME)
-		{
-			return;
-		}
-		elapsed += Time.deltaTime;
-		transform.localPosition = Vector3.Lerp(fromPosition, toPosition, Mathf.Clamp01(elapsed / SLIDE_TIME));
+		Vector3 toPosition = show ? shownPosition : shownPosition + new Vector3(hiddenOffset.x, hiddenOffset.y, 0);
+		iTween.Stop(gameObject, "move");
+		iTween.MoveTo(gameObject, iTween.Hash("x", toPosition.x, "y", toPosition.y, "time", SLIDE_TIME, "islocal", true));
 	}
 }

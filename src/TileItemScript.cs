@@ -12,10 +12,6 @@ public class TileItemScript : MonoBehaviour
 
 	public Transform fireLight;
 
-	private Vector3 fromPosition;
-	private Vector3 fromScale;
-	private float elapsed = ANIM_TIME;
-
 	public void init(Tile tile)
 	{
 		if (fireLight != null)
@@ -37,39 +33,17 @@ public class TileItemScript : MonoBehaviour
 	/// </summary>
 	public void popup()
 	{
-		startAnimation(0, Vector3.zero);
+		transform.localScale = Vector3.zero;
+		iTween.ScaleTo(gameObject, iTween.Hash("scale", Vector3.one, "time", ANIM_TIME));
 	}
 
 	/// <summary>
-	/// Drops from above onto its place on the ground.
+	/// Drops from above onto where Tile.attachGameObject put it (local position zero).
 	/// </summary>
 	public void flyToGround()
 	{
-		startAnimation(FLY_HEIGHT, Vector3.one);
-	}
-
-	/// <summary>
-	/// Animates towards where Tile.attachGameObject put it: local position zero at scale one.
-	/// </summary>
-	private void startAnimation(float height, Vector3 startScale)
-	{
-		fromPosition = new Vector3(0, height, 0);
-		fromScale = startScale;
-		elapsed = 0;
-		transform.localPosition = fromPosition;
-		transform.localScale = fromScale;
-	}
-
-	void Update()
-	{
-		if (elapsed >= ANIM_TIME)
-		{
-			return;
-		}
-		elapsed += Time.deltaTime;
-		float t = Mathf.Clamp01(elapsed / ANIM_TIME);
-		transform.localPosition = Vector3.Lerp(fromPosition, Vector3.zero, t);
-		transform.localScale = Vector3.Lerp(fromScale, Vector3.one, t);
+		transform.localPosition = new Vector3(0, FLY_HEIGHT, 0);
+		iTween.MoveTo(gameObject, iTween.Hash("y", 0f, "time", ANIM_TIME, "islocal", true));
 	}
 
 	void OnDestroy()

@@ -250,14 +250,7 @@ namespace UnityEngine
 		{
 			foreach (Component c in go.components.ToArray())
 			{
-				if (c is Behaviour b)
-				{
-					SetEnabledState(b, false);
-				}
-				if (c is MonoBehaviour m)
-				{
-					StopCoroutines(m);
-				}
+				Disable(c);
 			}
 			foreach (Transform child in go.transform.children.ToArray())
 			{
@@ -327,7 +320,8 @@ namespace UnityEngine
 			go.destroyed = true;
 		}
 
-		static void Kill(Component c)
+		// OnDisable and the end of the component's coroutines, on deactivation and destruction alike.
+		static void Disable(Component c)
 		{
 			if (c is Behaviour b)
 			{
@@ -337,6 +331,11 @@ namespace UnityEngine
 			{
 				StopCoroutines(m);
 			}
+		}
+
+		static void Kill(Component c)
+		{
+			Disable(c);
 			if (c.awoken)
 			{
 				Send(c, "OnDestroy");
@@ -348,16 +347,15 @@ namespace UnityEngine
 		static void Send(Component c, string message)
 		{
 			MethodInfo method = c is MonoBehaviour ? FindMethod(c.GetType(), message, 0) : null;
-			try
+			if (method != null)
 			{
-				if (method?.Invoke(c, null) is IEnumerator routine)
+				Call(() =>
 				{
-					((MonoBehaviour)c).StartCoroutine(routine);
-				}
-			}
-			catch (TargetInvocationException e)
-			{
-				Debug.LogException(e.InnerException);
+					if (Invoke(method, c, null) is IEnumerator routine)
+					{
+						((MonoBehaviour)c).StartCoroutine(routine);
+					}
+				});
 			}
 		}
 
