@@ -13,12 +13,14 @@ using UnityEngine.EventSystems;
 namespace Host
 {
 	/// <summary>
-	/// The player's typed input: each line is one command (screen, call, tap, click, drag, wait, quit); after it
+	/// The player's typed input: each line is one command (screen, call, tap, pinch, click, drag, wait, quit); after it
 	/// the game runs half a second of frames. run returns what the command printed, plus the errors the game logged.
 	/// </summary>
 	public class Commands
 	{
 		const float FRAMES_AFTER_COMMAND = 0.5f;
+		const int PINCH_FRAMES = 10;
+		const float PINCH_START_DISTANCE = 300;
 
 		readonly StringBuilder output = new StringBuilder();
 
@@ -57,6 +59,9 @@ namespace Host
 						break;
 					case "tap":
 						tap(int.Parse(args[0]), int.Parse(args[1]));
+						break;
+					case "pinch":
+						pinch(float.Parse(args[0], CultureInfo.InvariantCulture));
 						break;
 					case "click":
 						GameObject target = find(args[0]);
@@ -107,6 +112,10 @@ namespace Host
 					output.AppendLine(path(label.transform) + ": " + label.text.Replace("\n", " | "));
 				}
 			}
+			if (InGame.instance != null && InGame.instance.worldCollider.gameObject.activeInHierarchy)
+			{
+				output.AppendLine("World Camera size: " + InGame.instance.worldCamera.orthographicSize.ToString(CultureInfo.InvariantCulture));
+			}
 		}
 
 		// What a button calls: a public method of the n-th active component of a game type (Type#n).
@@ -142,6 +151,25 @@ namespace Host
 			}
 			EngineLoop.SendPointer(collider, PointerEventType.Down, tile.transform.position);
 			EngineLoop.SendPointer(collider, PointerEventType.Up, tile.transform.position);
+		}
+
+		// Two fingers down on the island around the screen's centre, moved apart or together over a few frames until
+		// their distance is factor times the start, then lifted.
+		void pinch(float factor)
+		{
+			if (!InGame.instance.worldCollider.gameObject.activeInHierarchy)
+			{
+				throw new ArgumentException("the island is not shown");
+			}
+			for (int i = 0; i <= PINCH_FRAMES; i++)
+			{
+				float half = PINCH_START_DISTANCE / 2 * Mathf.Lerp(1, factor, (float)i / PINCH_FRAMES);
+				TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+				Input.SetTouches(new Touch { position = new Vector2(Screen.width / 2f - half, Screen.height / 2f), phase = phase },
+					new Touch { position = new Vector2(Screen.width / 2f + half, Screen.height / 2f), phase = phase });
+				EngineLoop.RunFrame();
+			}
+			Input.SetTouches();
 		}
 
 		// Presses the source and drags it out (which may show the drop targets), enters the target and releases there

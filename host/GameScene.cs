@@ -321,6 +321,8 @@ namespace Host
 				screen.difficultyLocks[i] = add(button(screen.difficultyChoice.transform, "Difficulty " + i, screen, "chooseDifficulty", i).transform, "Lock");
 			}
 			button(screen.transform, "Done Button", screen, "doneClicked");
+			screen.lockIcon = add(screen.transform, "Lock Icon");
+			screen.lockPriceLabel = add<TextMeshProUGUI>(screen.lockIcon.transform, "Lock Price Label");
 			fill(screen);
 			screen.gameObject.SetActive(false);
 			return screen;
@@ -441,9 +443,12 @@ namespace Host
 			player.torchLight.isPlayerCharacter = true;
 			player.torchLight.worldPositionTransform = game.scrollingParent;
 			fill(player.torchLight);
+			// The bubble shows and hides its own object.
+			player.thoughtBubble = add<ThoughtBubble>(player.transform, "Thought Bubble");
+			player.thoughtBubble.iconParent = player.thoughtBubble.gameObject;
+			fill(player.thoughtBubble);
 			fill(player);
 			flipBooks(player);
-			player.thoughtBubble.iconParent.SetActive(false);
 		}
 
 		static void flipBooks(LivingThing thing)

@@ -343,7 +343,7 @@ public class Animal : LivingThing
                     if (safeTiles.Count == 0) { continue; }
 
                     Tile destinationTile = safeTiles[UnityEngine.Random.Range(0, safeTiles.Count)];
-                    this.movePath = MovePath.find(this.tile, destinationTile);
+                    this.movePath = MovePath.find(this.tile, destinationTile, false, true);
 
                     if (movePath != null)
                     {

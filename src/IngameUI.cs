@@ -295,7 +295,7 @@ public class IngameUI : SwitchableUI {
 				// already full. Mixed food and drink is always allowed.
 				if (item.type.itemId == 102 && player.isEnergetic) {
 					Message.show(Localize.text("You already have extra energy."));
-				} else if (item.type.firstAid < 0 && player.health == 100) {
+				} else if (item.type.firstAid > 0 && player.health == 100) {
 					Message.show(Localize.text("You are not injured."));
 				} else if (item.type.filling > 0 && item.type.quenching == 0 && player.nutrition == 100) {
 					Message.show(Localize.text("You are not hungry."));

@@ -1011,9 +1011,8 @@ public class Item : ItemLocation {
         // appended and is checked later in the same pass.
         i -= 1; // index was subtracted vs. list "freed"
       } else if(InGame.instance.storm.level == 1f && item.type.itemId != (int) ItemTypeId.IRRIGATION_SYSTEM_ID && item.inItem == null && !(item.location is Inventory) && item.type.isLiquidContainer) { // WaterJugs replenish themselves during a storm
-        // Contents that are not salt water are discarded before refilling, which leaves the
-        // container empty or holding salt water only.
-        if(item.itemCount > 0 && item.containerItems[0].type.itemId != (int) ItemTypeId.SALT_WATER_ID) {
+        // Contents that are not fresh water are discarded before refilling.
+        if(item.itemCount > 0 && item.containerItems[0].type.itemId != (int) ItemTypeId.FRESH_WATER) {
           item.freeItems();
         }
 

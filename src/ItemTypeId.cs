@@ -8,7 +8,6 @@ public enum ItemTypeId
 	MEDIUM_FIRE = 16,
 	LARGE_FIRE = 17,
 	OCEAN_ID = 18,
-	SALT_WATER_ID = 19,
 	FRESH_WATER = 20,
 	FISH_ID = 21,
 	MOON_SHELL_FISH_ID = 23,

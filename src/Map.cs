@@ -233,7 +233,11 @@ public static class Map
             Debug.LogWarningFormat("Detected {0} clusters on the map.", landmassCount);
 
 
-            // Otherwise reset the map and try again.
+            // Otherwise reset the map and try again; the last try's map is kept.
+            if (i == 3)
+            {
+                break;
+            }
             foreach (Tile tile in Tile.all)
             {
                 tile.terrain = TileTerrain.DEEP_WATER;

@@ -1006,7 +1006,7 @@ public class Tile : ItemLocation
     {
         var direction = 0;
         Vector2int adjCoord = Vector2int.zero;
-        if (tileCoord.x % 2 == 0)
+        if (tileCoord.x % 2 != 0)
             direction = 1;
 
         switch (dir)

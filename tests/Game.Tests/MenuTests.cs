@@ -61,6 +61,9 @@ public class MenuTests : MenuTest
 	public void newGameTakesSlotAvatarDifficultyAndSyncsTheIsland()
 	{
 		Assert.Contains("Selected Avatar Name Label: Sam", run("call MainMenu newGameClicked", "screen"));
+		// The sold avatar shows its price under the lock; the free one shows neither.
+		Assert.Contains("Lock Icon/Lock Price Label: $0.99", run("click \"Avatar Button(Clone)#1\"", "screen"));
+		Assert.DoesNotContain("Lock Price Label", run("click \"Avatar Button(Clone)#0\"", "screen"));
 		Assert.Contains("Would you like to enable the tutorial?", run("call AvatarScreen chooseButtonClicked", "screen"));
 		run("click \"Button 1\"", "wait 3");
 		Assert.True(game.isInProgress);

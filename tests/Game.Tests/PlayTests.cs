@@ -21,11 +21,14 @@ public class PlayTests : GameTest
 	}
 
 	[Fact]
-	public void tapWalksToTheTile()
+	public void tapWalksToTheTileAndPinchZooms()
 	{
 		newGame();
 		run("tap 29 28", "wait 3");
 		Assert.Equal(Tile.getAt(29, 28), player.tile);
+		// Spread to twice the distance the zoom reaches its closest camera size; pinched to half, its farthest.
+		Assert.Contains("World Camera size: 250", run("pinch 2", "screen"));
+		Assert.Contains("World Camera size: 600", run("pinch 0.5", "screen"));
 		Assert.Empty(errors);
 	}
 
@@ -74,6 +77,12 @@ public class PlayTests : GameTest
 		// An energy bar gives extra energy.
 		run("drag \"Energy Bar\" \"Status Meters Glow\"");
 		Assert.True(player.isEnergetic);
+		// At full health a healing item is refused and kept.
+		player.health = 100;
+		Item lotion = give("Suntan Lotion");
+		run("click \"Suntan Lotion\"");
+		Assert.Contains("You are not injured.", run("drag \"Suntan Lotion\" \"Status Meters Glow\"", "screen"));
+		Assert.Equal(game.ui.inventory, lotion.location);
 		Assert.Empty(errors);
 	}
 
@@ -93,6 +102,19 @@ public class PlayTests : GameTest
 		Assert.Equal(10, game.gameTime - start);
 		Assert.Equal("Arrow", game.ui.inventory.containerItems.Single().type.name);
 		Assert.Contains("Arrow added to inventory.", done);
+		// An obstacle made facing a boulder, with another beside it, is put down on a free neighbour of the boulder's tile.
+		player.moveDir = 1;
+		player.init(new Vector2int(28, 22), true);
+		Tile boulder = player.lookTile;
+		give("Boulder", boulder);
+		give("Boulder", Tile.getAt(29, 23));
+		give("Rock");
+		give("Rock");
+		give("Rock");
+		run("click \"Create Button\"");
+		int row = game.createList.GetComponentsInChildren<PossibleItemScript>().ToList().FindIndex(r => r.nameLabel.text == "Fire Pit");
+		run("click \"Craft Button#" + row + "\"", "wait 5");
+		Assert.Equal(1, boulder.hexDistanceToTile(Item.allItems.Single(i => i.type.name == "Fire Pit").tile));
 		Assert.Empty(errors);
 	}
 
@@ -198,6 +220,11 @@ public class PlayTests : GameTest
 		Assert.True(Game.instance.isPaused);
 		Assert.Contains("Keep an eye on your nutrition", run("click \"Tutorial Mask\"", "wait 1", "screen"));
 		Assert.Contains("Touch the island to walk there.", run("click \"Tutorial Mask\"", "wait 1", "screen"));
+		// After the mini map tip the thought bubble suggests a fire pit, with its own tip; touching it starts that task.
+		run("click \"Tutorial Mask\"", "wait 3", "click \"Tutorial Mask\"", "tap 29 28", "wait 4", "click \"Tutorial Mask\"", "tap 30 30", "wait 4");
+		Assert.Contains("The mini map shows the whole island.", run("screen"));
+		Assert.Contains("When you have an idea, a thought bubble appears.", run("click \"Tutorial Mask\"", "wait 3", "screen"));
+		Assert.Contains("Task: Fire Pit", run("click \"Tutorial Mask\"", "click \"Thought Bubble\"", "screen"));
 		Assert.Empty(errors);
 	}
 }

@@ -7,41 +7,46 @@ using Xunit;
 
 public class MapTests : GameTest
 {
-	// Seed 8 needs a second try for one landmass.
+	// Seed 8 needs a second try for one landmass; seed 271 finds three on all three tries, and the last try's map is kept.
 	[Theory]
-	[InlineData(2)]
-	[InlineData(8)]
-	public void anIslandIsOneLandmassWithACoastAndIsMadeQuickly(int seed)
+	[InlineData(2, 1)]
+	[InlineData(8, 1)]
+	[InlineData(271, 3)]
+	public void anIslandHasLandUnderThePlayerAndACoastAndIsMadeQuickly(int seed, int landmasses)
 	{
 		for (int i = 0; i < Map.MAPWIDTH * Map.MAPHEIGHT; i++)
 		{
 			Tile.create(i % Map.MAPWIDTH, i / Map.MAPWIDTH);
 		}
 		UnityEngine.Random.InitState(seed);
-		// Processor time, so that a busy machine does not count.
+		// Processor time for up to three tries, so that a busy machine does not count.
 		TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
 		Map.createMap(game.miniMapRenderTexture, game.ui.miniMap);
 		double milliseconds = (Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalMilliseconds;
-		assertOneLandmassWithACoast();
-		Assert.InRange(milliseconds, 0, 1000);
+		Assert.True(Tile.getAt(30, 30).isWalkable);
+		assertLandmassesWithACoast(landmasses);
+		Assert.InRange(milliseconds, 0, 2000);
 		Assert.Empty(errors);
 	}
 
-	// Every walkable tile is reached from one; deep water never touches land, and land that touches water is sand.
-	static void assertOneLandmassWithACoast()
+	// Walkable tiles fall into that many landmasses; deep water never touches land, and land that touches water is sand.
+	static void assertLandmassesWithACoast(int landmasses)
 	{
-		List<Tile> land = Tile.all.Where(t => t.isWalkable).ToList();
-		Assert.NotEmpty(land);
-		var reached = new HashSet<Tile> { land[0] };
-		var todo = new Stack<Tile>(reached);
-		while (todo.Count > 0)
+		var reached = new HashSet<Tile>();
+		int count = 0;
+		foreach (Tile land in Tile.all.Where(t => t.isWalkable && reached.Add(t)))
 		{
-			foreach (Tile t in todo.Pop().allAdjacentTiles().Where(a => a.isWalkable && reached.Add(a)))
+			count++;
+			var todo = new Stack<Tile>(new[] { land });
+			while (todo.Count > 0)
 			{
-				todo.Push(t);
+				foreach (Tile t in todo.Pop().allAdjacentTiles().Where(a => a.isWalkable && reached.Add(a)))
+				{
+					todo.Push(t);
+				}
 			}
 		}
-		Assert.Equal(land.Count, reached.Count);
+		Assert.Equal(landmasses, count);
 		foreach (Tile water in Tile.all.Where(t => !t.isDry))
 		{
 			Assert.All(water.allAdjacentTiles().Where(t => t.isDry), t => Assert.Equal((TileTerrain.SHALLOW_WATER, TileTerrain.SAND), (water.terrain, t.terrain)));
@@ -73,6 +78,14 @@ public class MovePathTests : WorldTest
 			put("Boulder", t);
 		}
 		Assert.Null(MovePath.find(start, end));
+		// The rings around a tile of either column parity lie that many steps away.
+		foreach (Tile centre in new[] { start, Tile.getAt(29, 30) })
+		{
+			for (int r = 1; r <= 3; r++)
+			{
+				Assert.All(centre.surroundingTiles(r), t => Assert.Equal(r, Tile.hexDistanceBetweenPoints(centre.tileCoord, t.tileCoord)));
+			}
+		}
 	}
 }
 
@@ -172,10 +185,11 @@ public class HuntTests : WorldTest
 	{
 		give("Bow");
 		give("Arrow").uses = 1;
-		Animal.create(game.boarTemplate, 28, 30, Animal.Type.BOAR);
+		// A boar on the shore, where many flights would start in shallow water.
+		Animal.create(game.boarTemplate, 29, 24, Animal.Type.BOAR);
 		Animal boar = Animal.all.Last();
 		player.bowSkill = 0;
-		run("tap 28 30");
+		run("tap 29 24");
 		Assert.Equal(boar, player.selectedAnimal);
 		Assert.Contains("Missed", run("click \"Shoot Bow Button\"", "screen"));
 		Assert.Contains(boar, Animal.all);
@@ -183,6 +197,10 @@ public class HuntTests : WorldTest
 		Assert.Equal(0, count("Arrow"));
 		Assert.False(game.ui.shootBowButton.activeSelf);
 		Assert.Equal(5, player.bowSkill);
+		// It runs off over dry land and calms down.
+		run("wait 10");
+		Assert.Equal(Animal.Mood.NORMAL, boar.mood);
+		Assert.NotEqual(Tile.getAt(29, 24), boar.tile);
 		Assert.Empty(errors);
 	}
 }

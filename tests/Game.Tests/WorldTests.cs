@@ -103,6 +103,11 @@ public class WorldTests : WorldTest
 	public void aStormFillsContainersAndGrowsPlants()
 	{
 		Item bottle = put("Plastic Bottle", player.tile);
+		Item saltPot = put("Clay Pot", player.tile);
+		Item.create(ItemType.find("Salt Water"), null).setLocation(saltPot);
+		Item freshPot = put("Clay Pot", player.tile);
+		Item water = Item.create(ItemType.find("Fresh Water"), null);
+		water.setLocation(freshPot);
 		game.jumpAheadTime(game.storm.nextTime + 1 - game.gameTime);
 		Tile plant = Tile.getAt(28, 30);
 		put("Berry Bush", plant);
@@ -110,6 +115,9 @@ public class WorldTests : WorldTest
 		Assert.Equal(1f, game.storm.level);
 		Assert.True(game.storm.particles.isPlaying);
 		Assert.Equal(new[] { "Fresh Water", "Fresh Water" }, bottle.containerItems.Select(i => i.type.name));
+		// Salt water is poured out for fresh; fresh water already in a pot stays.
+		Assert.Equal(Enumerable.Repeat("Fresh Water", 4), saltPot.containerItems.Select(i => i.type.name));
+		Assert.Contains(water, freshPot.containerItems);
 		// A full storm quenches thirst; after six hours it recedes and ends, and the next comes three to eight days later.
 		game.jumpAheadTime(360);
 		Assert.Equal(new[] { 0, 100 }, new[] { player.nutrition, player.hydration });
