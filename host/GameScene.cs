@@ -265,6 +265,8 @@ namespace Host
 
 			game.transform.SetAsLastSibling();
 			add(root, "FB Functions", typeof(FBFunctions));
+			// The SDK's two example menus (internal to the game's assembly), pressed with call ... Press "<label>".
+			add(root, "FB Example Menus", new[] { "AccessTokenMenu", "AppEvents" }.Select(n => typeof(Game).Assembly.GetType("Facebook.Unity.Example." + n)).ToArray());
 		}
 
 		static MainMenu mainMenu(Transform canvas)

@@ -1,6 +1,7 @@
-// Stand-in for the Facebook sign-in service (Facebook.Unity): no network. Init answers at once, nobody is
-// logged in and a login answers "cancelled", unless a test has named the user to log in as; Graph API calls
-// answer with an error.
+// Stand-in for the Facebook sign-in service (Facebook.Unity): no network. Init answers at once; a login logs in
+// as the stand-in's one user (a phone signed in to one account) and answers a success, unless a test has named
+// another user or asked for a cancelled login; the player's picture is a blank texture, other Graph API calls
+// answer with an error; refreshing the token answers the logged-in user's token.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -42,7 +43,7 @@ namespace Facebook.Unity
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
 		public string RawResult { get; set; }
-		public Texture2D Texture { get { return null; } }
+		public Texture2D Texture { get; set; }
 	}
 
 	public class AccessToken
@@ -53,22 +54,21 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		static string userForTest;
+		const string STAND_IN_USER = "100000001";
+
+		static string userForTest = STAND_IN_USER;
 
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 		public static string AppId { get { return "0"; } }
 
-		/// Stand-in only, for tests: the next LogInWithReadPermissions logs in as this user.
-		/// null forgets everything (login, pending user, initialization), for a fresh start between tests.
-		public static void SetUserForTest(string userId)
+		/// Stand-in only, for tests: a fresh start (nobody logged in, not initialized) whose logins log in as this
+		/// user (by default the stand-in's own), or answer cancelled when it is null.
+		public static void SetUserForTest(string userId = STAND_IN_USER)
 		{
 			userForTest = userId;
-			if (userId == null)
-			{
-				AccessToken.CurrentAccessToken = null;
-				IsInitialized = false;
-			}
+			AccessToken.CurrentAccessToken = null;
+			IsInitialized = false;
 		}
 
 		public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity, string authResponse)
@@ -87,14 +87,18 @@ namespace Facebook.Unity
 			if (userForTest != null)
 			{
 				AccessToken.CurrentAccessToken = new AccessToken { UserId = userForTest };
-				result.RawResult = "{\"user_id\":\"" + userForTest + "\"}";
-				userForTest = null;
+				result.RawResult = tokenJson();
 			}
 			callback?.Invoke(result);
 		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
 		{
+			if (IsLoggedIn && query.StartsWith("me/picture"))
+			{
+				callback?.Invoke(new Result { Texture = new Texture2D(128, 128) });
+				return;
+			}
 			callback?.Invoke(new Result { Error = "The Facebook stand-in has no Graph API" });
 		}
 
@@ -103,11 +107,17 @@ namespace Facebook.Unity
 			Debug.Log("Facebook app event: " + logEvent);
 		}
 
+		static string tokenJson()
+		{
+			string id = AccessToken.CurrentAccessToken.UserId;
+			return "{\"user_id\":\"" + id + "\",\"access_token\":\"stand-in-token-" + id + "\"}";
+		}
+
 		public static class Mobile
 		{
 			public static void RefreshCurrentAccessToken(FacebookDelegate<IAccessTokenRefreshResult> callback)
 			{
-				callback?.Invoke(new Result { Error = "The Facebook stand-in has no access token to refresh" });
+				callback?.Invoke(IsLoggedIn ? new Result { RawResult = tokenJson() } : new Result { Error = "The Facebook stand-in has no access token to refresh" });
 			}
 		}
 	}

@@ -19,7 +19,7 @@ public abstract class GameTest
 	protected GameTest()
 	{
 		EngineLoop.Reset();
-		FB.SetUserForTest(null);
+		FB.SetUserForTest();
 		GameScene.Build(null);
 		commands = new Commands();
 		Application.logMessageReceived += (message, stackTrace, type) =>

@@ -182,6 +182,7 @@ public class MenuTests : MenuTest
 	[Fact]
 	public void facebookConnectLinksOnlyALoggedInUser()
 	{
+		FB.SetUserForTest(null);
 		run("click \"Facebook Connect Button\"", "wait 1");
 		Assert.Equal("", PlayerData.fbId);
 		Assert.Contains("Facebook Connect Button", screen());
@@ -193,6 +194,12 @@ public class MenuTests : MenuTest
 		// The server's startup data names the link, so the game keeps it.
 		comeBackAfterFiveMinutes();
 		Assert.Equal("fb-7", PlayerData.fbId);
+		// A new device's player connects the same user: asked which save to keep, it takes the Facebook one.
+		PlayerData.playerId = PlayerData.fbId = "";
+		comeBackAfterFiveMinutes();
+		Assert.Contains("dialog: FB Connect Choice", run("click \"Facebook Connect Button\"", "wait 1", "screen"));
+		run("click \"Facebook Button\"", "wait 3");
+		Assert.Equal("1", PlayerData.playerId);
 		Assert.Empty(errors);
 	}
 
