@@ -144,11 +144,7 @@ namespace Host
 		void tap(int x, int y)
 		{
 			Tile tile = Tile.getAt(x, y) ?? throw new ArgumentException("no tile " + x + ", " + y);
-			GameObject collider = InGame.instance.worldCollider.gameObject;
-			if (!collider.activeInHierarchy)
-			{
-				throw new ArgumentException("the island is not shown");
-			}
+			GameObject collider = island();
 			EngineLoop.SendPointer(collider, PointerEventType.Down, tile.transform.position);
 			EngineLoop.SendPointer(collider, PointerEventType.Up, tile.transform.position);
 		}
@@ -157,10 +153,7 @@ namespace Host
 		// their distance is factor times the start, then lifted.
 		void pinch(float factor)
 		{
-			if (!InGame.instance.worldCollider.gameObject.activeInHierarchy)
-			{
-				throw new ArgumentException("the island is not shown");
-			}
+			island();
 			for (int i = 0; i <= PINCH_FRAMES; i++)
 			{
 				float half = PINCH_START_DISTANCE / 2 * Mathf.Lerp(1, factor, (float)i / PINCH_FRAMES);
@@ -170,6 +163,13 @@ namespace Host
 				EngineLoop.RunFrame();
 			}
 			Input.SetTouches();
+		}
+
+		// The world collider that island touches go to, while the island is shown.
+		static GameObject island()
+		{
+			GameObject collider = InGame.instance.worldCollider.gameObject;
+			return collider.activeInHierarchy ? collider : throw new ArgumentException("the island is not shown");
 		}
 
 		// Presses the source and drags it out (which may show the drop targets), enters the target and releases there

@@ -42,6 +42,14 @@ public abstract class GameTest
 		run("call MainMenu newGameClicked", "call AvatarScreen chooseButtonClicked", "click \"Button 0\"", "wait 3");
 	}
 
+	/// Opens the create list, taps the Craft button of that recipe's row, waits that many seconds and returns the screen.
+	protected string craft(string name, int seconds)
+	{
+		run("click \"Create Button\"");
+		int row = game.createList.GetComponentsInChildren<PossibleItemScript>().ToList().FindIndex(r => r.nameLabel.text == name);
+		return run("click \"Craft Button#" + row + "\"", "wait " + seconds, "screen");
+	}
+
 	protected static InGame game
 	{
 		get { return InGame.instance; }

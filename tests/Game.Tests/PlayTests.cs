@@ -111,9 +111,7 @@ public class PlayTests : GameTest
 		give("Rock");
 		give("Rock");
 		give("Rock");
-		run("click \"Create Button\"");
-		int row = game.createList.GetComponentsInChildren<PossibleItemScript>().ToList().FindIndex(r => r.nameLabel.text == "Fire Pit");
-		run("click \"Craft Button#" + row + "\"", "wait 5");
+		craft("Fire Pit", 5);
 		Assert.Equal(1, boulder.hexDistanceToTile(Item.allItems.Single(i => i.type.name == "Fire Pit").tile));
 		Assert.Empty(errors);
 	}

@@ -34,14 +34,6 @@ public abstract class WorldTest : GameTest
 	{
 		return Item.allItems.Count(i => i.type.name == name);
 	}
-
-	/// Opens the create list, taps the Craft button of that recipe's row, waits that many seconds and returns the screen.
-	protected string craft(string name, int seconds)
-	{
-		run("click \"Create Button\"");
-		int row = game.createList.GetComponentsInChildren<PossibleItemScript>().ToList().FindIndex(r => r.nameLabel.text == name);
-		return run("click \"Craft Button#" + row + "\"", "wait " + seconds, "screen");
-	}
 }
 
 public class WorldTests : WorldTest
