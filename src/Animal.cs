@@ -332,8 +332,7 @@ public class Animal : LivingThing
         else
         {
             // Flight picks a random safe tile, trying the farthest rings (radius 20) down to
-            // radius 2, repeated up to 20 rounds, until one has a path. SCARED is set even if none
-            // is found.
+            // radius 2, repeated up to 20 rounds, until one has a path.
             for (int i = 0; movePath == null && i < 20; i++ )
             {
                 for (int j = 20; j > 1; j--)
@@ -357,8 +356,7 @@ public class Animal : LivingThing
 
         Debug.LogFormat("Boar is {0}", this.mood);
 
-        // Speed, sound and deselection apply only when a path was found; a boar with nowhere to
-        // run just changes mood.
+        // Speed, sound and deselection apply only when a path was found.
         if (movePath != null)
         {
             this.walkSpeed = SCARED_SPEED;
@@ -367,6 +365,13 @@ public class Animal : LivingThing
 
             this.player.selectedAnimal = null;
             InGame.instance.setDestinationSprite(null);
+        }
+
+        // Only arrival calms a scared boar, so one that has no path and is not mid-step calms at
+        // once.
+        if (this.mood == Mood.SCARED && movePath == null && !isWalking)
+        {
+            this.mood = Mood.NORMAL;
         }
     }
 

@@ -562,8 +562,8 @@ public class CreateMeter : MonoBehaviour {
     }
 
     /// <summary>
-    /// Looks in order at the liquid's original container, new containers, the tile, the inventory,
-    /// then the hut; a found original entry is removed from the map.
+    /// Looks in order at the liquid's original container, unless the recipe used it up, then new
+    /// containers, the tile, the inventory and the hut; a found original entry is removed from the map.
     /// </summary>
     Item findContainerForLiquid(List<Item> newLiquidContainers, Tile tile, Item liquidItem, ItemType liquidItemType = null) {
         Item containerItem = null;
@@ -575,7 +575,9 @@ public class CreateMeter : MonoBehaviour {
         if (liquidItem != null && liquidOriginalContainers.ContainsKey(liquidItem)) {
             containerItem = liquidOriginalContainers[liquidItem];
             liquidOriginalContainers.Remove(liquidItem);
-            return containerItem;
+            if (Item.allItems.Contains(containerItem)) {
+                return containerItem;
+            }
         }
 
         containerItem = searchListForLiquidContainer(newLiquidContainers, liquidItemType);

@@ -133,11 +133,10 @@ public class Dialogs : MonoBehaviour
 
     private IEnumerator showCoroutine(GameObject prefab, Dictionary<string, object> args, DialogCallbackDelegate callback)
     {
-        // If the prefab has no Dialog component this exits without clearing isClosingOrOpening,
-        // and later shows then stay queued.
         Dialog dialog = Common.instantiateWithComponent<Dialog>(prefab, base.transform);
         if (dialog == null)
         {
+            this.isClosingOrOpening = false;
             yield break;
         }
         if (args == null)
@@ -235,6 +234,7 @@ public class Dialogs : MonoBehaviour
         }
         if (whatDialog == null)
         {
+            this.isClosingOrOpening = false;
             yield break;
         }
         whatDialog.closeCleanup();

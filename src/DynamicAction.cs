@@ -6,7 +6,7 @@ using System;
 public abstract class DynamicAction
 {
 	public string actionString { get; private set; }
-	protected string parameter = string.Empty;
+	public string parameter { get; protected set; } = string.Empty;
 
 	/// <summary>
 	/// Parses an action string and returns an instance of DynamicAction that can be executed later.

@@ -116,6 +116,7 @@ public class FBFunctions : MonoBehaviour
 
         if (!isSuccessful)
         {
+            PlayerData.disconnectFacebook();
             return;
         }
         

@@ -315,7 +315,7 @@ public class HutDialog : Dialog
         List<Item> list = this.getRootInventoryItems();
         List<Item> list2 = new List<Item>(HutDialog.hutItems);
         list2.AddRange(list);
-        foreach (Item item in list)
+        foreach (Item item in list2.ToArray())
         {
             list2.AddRange(Item.getItemsRecursively(item));
         }

@@ -135,6 +135,7 @@ public class MOTDDialog : Dialog
         this.info = (this.args["info"] as MOTDInfo);
         this.info.markAsShown();
         string actionString = (this.info.action != null) ? this.info.action.actionString : null;
+        string parameter = (this.info.action != null) ? this.info.action.parameter : null;
         Analytics.CustomEvent("motd", new Dictionary<string, object>
         {
             {
@@ -147,7 +148,7 @@ public class MOTDDialog : Dialog
             },
             {
                 "parameter",
-                actionString
+                parameter
             }
         });
         string text = this.info.message;
@@ -167,10 +168,9 @@ public class MOTDDialog : Dialog
             });
             this.image.gameObject.SetActive(false);
         }
-        else if (this.info.www.error == null && this.info.www.texture != null)
+        else if (this.info.www.error == null && (this.downloadedTexture = this.info.www.textureNonReadable) != null)
         {
             // This dialog owns the texture and destroys it in OnDestroy.
-            this.downloadedTexture = this.info.www.textureNonReadable;
             this.image.texture = this.downloadedTexture;
         }
         else
@@ -206,6 +206,10 @@ public class MOTDDialog : Dialog
         if (this.downloadedTexture != null)
         {
             UnityEngine.Object.Destroy(this.downloadedTexture);
+        }
+        if (this.info != null && this.info.www != null)
+        {
+            this.info.www.Dispose();
         }
     }
 }

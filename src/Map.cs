@@ -354,7 +354,10 @@ public static class Map
                     tile.terrain = TileTerrain.SHALLOW_WATER;
                     
                     // Store our water tile in the rendered tiles so it shows.
-                    visibleTiles.Add(tile);
+                    if (visibleTiles.IndexOf(tile) == -1)
+                    {
+                        visibleTiles.Add(tile);
+                    }
                 }
             }
         }

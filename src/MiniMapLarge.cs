@@ -145,8 +145,9 @@ public class MiniMapLarge : Dialog
 			Debug.LogWarning("item is null");
 		} else if (item.tile == null) {
 			Debug.LogWarningFormat("item.tile is null for item {0}", item.itemNameNoBreaks);
+			GameObject.Destroy(newObject);
+			return;
 		}
-		// The warnings above only log. A null item or tile still reaches this line.
 		newObject.transform.localPosition = item.tile.getMiniMapPosition(texture);
 
 		// Adds a legend row only the first time a type appears.

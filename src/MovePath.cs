@@ -71,8 +71,9 @@ public class MovePath
 							addToOpenedList(adjTile, movement, lowFNode, end);
 						}
 						else if (node.type == NodeType.OPENED && lowFNode.g + movement < node.g) {
-							node.parent = lowFNode;
-							node.g = lowFNode.g + movement;
+							// Added again with the cheaper route, so the open list stays sorted.
+							searchNodes.Remove(node);
+							addToOpenedList(adjTile, movement, lowFNode, end);
 						}
 					}
 				}

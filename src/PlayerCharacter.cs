@@ -488,7 +488,7 @@ public class PlayerCharacter : LivingThing
 	        if (!Game.instance.isPaused)
 	        {
     	        elapsed += Time.deltaTime;
-    	        percentDone = elapsed / meterTime;
+    	        percentDone = Mathf.Clamp01(elapsed / meterTime);
     	        // Game time follows elapsed real time, and the inner loop catches up every minute
     	        // that was skipped, so no hourly heal is lost to a long frame.
     	        int newGameTime = Mathf.RoundToInt(percentDone * minutesToSleep);

@@ -79,6 +79,11 @@ public class Tutorial : MonoBehaviour {
         }
         // Set before any waiting, so a second show call is rejected by shouldShow in the meantime.
         isShowing = true;
+        // A forced show replaces the highlighted copy of one still displayed.
+        if (uiObj != null) {
+            Destroy(uiObj);
+            uiObj = null;
+        }
 		if (tut.requiresMainUI) {
 			while (!InGame.instance.ui.isFullyVisible) { yield return null; }
 		}

@@ -1,8 +1,9 @@
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
-/// Compares versions by collapsing each one into a single float. The original text is kept for
-/// ToString and hashing.
+/// Compares versions by collapsing each one into a single float, which is also hashed. The
+/// original text is kept for ToString.
 /// </summary>
 public class VersionNumber
 {
@@ -43,7 +44,7 @@ public class VersionNumber
 		}
 
 		// An unparsable string leaves version at 0.
-		float.TryParse (versionString, out version);
+		float.TryParse (versionString, NumberStyles.Float, CultureInfo.InvariantCulture, out version);
 	}
 
 	public static VersionNumber getOSVersion ()
@@ -134,6 +135,6 @@ public class VersionNumber
 
 	public override int GetHashCode ()
 	{
-		return originalString.GetHashCode();
+		return version.GetHashCode();
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -189,7 +190,15 @@ public class MenuTests : MenuTest
 		run("click \"Facebook Connect Button\"", "wait 1");
 		Assert.Equal("", PlayerData.fbId);
 		Assert.Contains("Facebook Connect Button", screen());
+		// A login whose link the server never gets keeps no link.
 		FB.SetUserForTest("fb-7");
+		HttpMessageHandler server = WWW.messageHandler;
+		WWW.messageHandler = new SocketsHttpHandler { ConnectCallback = (context, token) => throw new HttpRequestException("down") };
+		run("click \"Facebook Connect Button\"", "wait 3");
+		WWW.messageHandler = server;
+		Assert.Equal("", PlayerPrefs.GetString("swap_facebook_id", ""));
+		Assert.Contains("Facebook Connect Button", screen());
+		errors.Clear();
 		run("click \"Facebook Connect Button\"", "wait 3");
 		Assert.Equal("fb-7", PlayerPrefs.GetString("swap_facebook_id", ""));
 		Assert.Equal("1", PlayerData.playerId);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -111,6 +112,20 @@ public class VersionNumberTests
 		Assert.True(v("abc") == v("0") && v("") == v("0"));
 		Assert.True(v(1f.ToString()) < v("2.6") && v(float.MaxValue.ToString()) > v("2.6"));
 		Assert.Equal("2.6.0", v("2.6.0").ToString());
+		// A device whose culture writes a decimal comma and a dot between thousands reads them the same.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try
+		{
+			Assert.True(v("2.6") < v("3") && v("2.6") > v("2"));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
@@ -403,6 +418,15 @@ public class DialogsTests : GameTest
 		Assert.Equal("D", shown);
 		run("click \"Button 0\"", "wait 1");
 		Assert.False(Dialogs.instance.isShowing);
+		// Killed during a closing slide, the next dialog still opens.
+		show("E", false);
+		run("wait 1");
+		Dialogs.instance.close();
+		Dialogs.instance.killAllDialogs();
+		run("wait 1");
+		show("F", false);
+		run("wait 1");
+		Assert.Equal("F", shown);
 	}
 }
 

@@ -71,6 +71,8 @@ public class MovePathTests : WorldTest
 			Assert.True(node.tile.getTerrainMovement(false, false) > 0);
 			from = node.tile;
 		}
+		// On uneven ground a cheaper route to a tile already reached still wins.
+		Assert.Equal(14f, MovePath.find(Tile.getAt(23, 30), Tile.getAt(16, 32)).nodes.Last().g);
 		Assert.Null(MovePath.find(start, Tile.getAt(0, 0)));
 		Assert.Null(MovePath.find(start, start));
 		foreach (Tile t in end.allAdjacentTiles())
@@ -201,6 +203,15 @@ public class HuntTests : WorldTest
 		run("wait 10");
 		Assert.Equal(Animal.Mood.NORMAL, boar.mood);
 		Assert.NotEqual(Tile.getAt(29, 24), boar.tile);
+		// One boxed in by boulders has nowhere to run and stays calm, so that it can act again.
+		Animal.create(game.boarTemplate, 26, 31, Animal.Type.BOAR);
+		Animal boxed = Animal.all.Last();
+		foreach (Tile t in boxed.tile.allAdjacentTiles())
+		{
+			put("Boulder", t);
+		}
+		boxed.scare(false);
+		Assert.Equal(Animal.Mood.NORMAL, boxed.mood);
 		Assert.Empty(errors);
 	}
 }
