@@ -53,10 +53,9 @@ public class HutDialog : Dialog
         // On small screens both grids use 114×114 cells; closeCleanup sets items back to 128.
         if (MobileDevice.isSmall)
         {
-            GridLayoutGroup gridLayoutGroup = this.hutListGrid;
-            Vector2 vector = new Vector2(114f, 114f);
-            this.inventoryListGrid.cellSize = vector;
-            gridLayoutGroup.cellSize = vector;
+            Vector2 smallCellSize = new Vector2(114f, 114f);
+            this.inventoryListGrid.cellSize = smallCellSize;
+            this.hutListGrid.cellSize = smallCellSize;
         }
         // Requires InGame.instance.ui.inventory and the hut to exist.
         this.refreshIcons();
@@ -162,9 +161,9 @@ public class HutDialog : Dialog
         }
         // Every item in both lists is hidden before the lists are rebuilt, so stale icons do not
         // stay on screen.
-        List<Item> list = new List<Item>(HutDialog.hutItems);
-        list.AddRange(HutDialog.inventoryItems);
-        foreach (Item item in list)
+        List<Item> itemsToHide = new List<Item>(HutDialog.hutItems);
+        itemsToHide.AddRange(HutDialog.inventoryItems);
+        foreach (Item item in itemsToHide)
         {
             item.hideIcon();
         }
@@ -180,18 +179,18 @@ public class HutDialog : Dialog
     private void populateList(List<Item> itemsToShow, Transform listParent)
     {
         itemsToShow.Sort(new Comparison<Item>(Item.sortByName));
-        Dictionary<ItemType, int> dictionary = new Dictionary<ItemType, int>();
-        Dictionary<ItemType, Item> dictionary2 = new Dictionary<ItemType, Item>();
+        Dictionary<ItemType, int> countByType = new Dictionary<ItemType, int>();
+        Dictionary<ItemType, Item> firstIconByType = new Dictionary<ItemType, Item>();
         foreach (Item item in itemsToShow)
         {
             item.yellowFrame.SetActive(false);
             item.label.color = Color.white;
-            if (dictionary.ContainsKey(item.type))
+            if (countByType.ContainsKey(item.type))
             {
-                dictionary[item.type]++;
-                Item item2 = dictionary2[item.type];
-                item2.createScreenCount.text = dictionary[item.type].ToString();
-                item2.createScreenCount.gameObject.SetActive(true);
+                countByType[item.type]++;
+                Item firstIcon = firstIconByType[item.type];
+                firstIcon.createScreenCount.text = countByType[item.type].ToString();
+                firstIcon.createScreenCount.gameObject.SetActive(true);
             }
             else
             {
@@ -203,8 +202,8 @@ public class HutDialog : Dialog
                 // never reach this branch.
                 if (item.type.containerSpace == 0)
                 {
-                    dictionary.Add(item.type, 1);
-                    dictionary2.Add(item.type, item);
+                    countByType.Add(item.type, 1);
+                    firstIconByType.Add(item.type, item);
                 }
             }
         }
@@ -312,19 +311,18 @@ public class HutDialog : Dialog
     /// </summary>
     public override void closeCleanup()
     {
-        List<Item> list = this.getRootInventoryItems();
-        List<Item> list2 = new List<Item>(HutDialog.hutItems);
-        list2.AddRange(list);
-        foreach (Item item in list2.ToArray())
+        List<Item> allItems = new List<Item>(HutDialog.hutItems);
+        allItems.AddRange(this.getRootInventoryItems());
+        foreach (Item item in allItems.ToArray())
         {
-            list2.AddRange(Item.getItemsRecursively(item));
+            allItems.AddRange(Item.getItemsRecursively(item));
         }
-        foreach (Item item2 in list2)
+        foreach (Item item in allItems)
         {
-            item2.hideIcon();
-            Common.set2DSize(item2.transform as RectTransform, 128f);
-            item2.button.enabled = false;
-            item2.eventTrigger.enabled = true;
+            item.hideIcon();
+            Common.set2DSize(item.transform as RectTransform, 128f);
+            item.button.enabled = false;
+            item.eventTrigger.enabled = true;
         }
         InGame.instance.ui.refreshAllIcons();
     }
