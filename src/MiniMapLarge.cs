@@ -61,15 +61,15 @@ public class MiniMapLarge : Dialog
 
 		texture.texture = InGame.instance.ui.miniMap.texture;
 
-		var hut = Item.itemExists(ItemType.find(ItemTypeId.HUT));
-		var camp = Item.itemExists(ItemType.smallFire)
+		var hasHut = Item.itemExists(ItemType.find(ItemTypeId.HUT));
+		var hasCamp = Item.itemExists(ItemType.smallFire)
 							|| Item.itemExists(ItemType.mediumFire)
 							|| Item.itemExists(ItemType.largeFire)
 							|| Item.itemExists(ItemType.firePit);
 
-		walkToHutButton.SetActive(hut);
+		walkToHutButton.SetActive(hasHut);
 		// The camp shortcut is offered only when no hut exists.
-		walkToCampButton.SetActive(!hut && camp);
+		walkToCampButton.SetActive(!hasHut && hasCamp);
 
 		legendBG.SetActive(legendTypes.Count > 0);
 		darkGlow.SetActive(legendTypes.Count == 0);
@@ -134,7 +134,7 @@ public class MiniMapLarge : Dialog
 				return;
 		}
 
-		GameObject newObject = GameObject.Instantiate(iconTemplate, texture.transform) as GameObject;
+		GameObject newObject = GameObject.Instantiate(iconTemplate, texture.transform);
 		newObject.SetActive(true);
 		// Sent to the back so item icons draw under the player dot.
 		newObject.transform.SetAsFirstSibling();
@@ -153,7 +153,7 @@ public class MiniMapLarge : Dialog
 		// Adds a legend row only the first time a type appears.
 		if (legendTypes.IndexOf(itemType) == -1) {
 			legendTypes.Add(itemType);
-			newObject = GameObject.Instantiate(legendTemplate, legendGrid) as GameObject;
+			newObject = GameObject.Instantiate(legendTemplate, legendGrid);
 			newObject.SetActive(true);
 			newIcon = newObject.GetComponent<Image>();
 			newIcon.sprite = mapSprite;
@@ -192,7 +192,7 @@ public class MiniMapLarge : Dialog
 		// Picks the item of id 105 nearest the player. If none is found the tile stays null.
 		int distance = int.MaxValue;
 		foreach (Item item in Item.allIndexById.Values) {
-			if (item.type.itemId == 105) {
+			if (item.type.itemId == (int)ItemTypeId.HUT) {
 				int newDistance = InGame.instance.player.tile.distanceToTile(item.tile);
 				if (tile == null || newDistance < distance) {
 					tile = item.tile;
