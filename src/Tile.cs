@@ -336,7 +336,7 @@ public class Tile : ItemLocation
 
     public static int tileY(Vector2int coordInt)
     {
-        return tileY((float)coordInt.x, (float)coordInt.y);
+        return tileY(coordInt.x, coordInt.y);
     }
 
     public static int tileY(Vector2 coord)
@@ -671,8 +671,8 @@ public class Tile : ItemLocation
     {
         float minDist = float.MaxValue;
         Tile targetTile = null;
-        var dWT = surroundingTilesInclusive(radius);
-        foreach (var dwTile in dWT)
+        var tilesInRadius = surroundingTilesInclusive(radius);
+        foreach (var dwTile in tilesInRadius)
         {
             if (dwTile.terrain == TileTerrain.DEEP_WATER)
             {
@@ -800,28 +800,28 @@ public class Tile : ItemLocation
             return;
         
         ItemType itemType;
-        int ctr = 0;
+        int steps = 0;
         int typeIdx = 0;
-        int itemClassCtr = 0;
+        int skippedOfClass = 0;
         int timesToSkip = UnityEngine.Random.Range(0, 10);
 
-        while (ctr < 1000)
+        while (steps < 1000)
         {   
             itemType = types[typeIdx];
             if (itemType.itemClass == itemClass)
             {
-                if (itemClassCtr == timesToSkip)
+                if (skippedOfClass == timesToSkip)
                 {
                     Item.create(itemType, this);
                     break;
                 }
                 else
                 {
-                    itemClassCtr++;
+                    skippedOfClass++;
                 }
             }
 
-            ctr++;
+            steps++;
             typeIdx++;
             if (typeIdx == types.Count)
                 typeIdx = 0;
@@ -922,7 +922,7 @@ public class Tile : ItemLocation
     /// </summary>
     private int getAnchorIndexForItem(Item item)
     {
-        var freeOuterAnchors = new List<int>();
+        var freeAnchors = new List<int>();
         var freeInnerAnchors = new List<int>();
         for (var a = 0; a < anchorItems.Count; a++)
         {
@@ -931,7 +931,7 @@ public class Tile : ItemLocation
                 if (a < 7)
                     freeInnerAnchors.Add(a);
 
-                freeOuterAnchors.Add(a);
+                freeAnchors.Add(a);
             }
             else if (anchorItems[a][0].type == item.type)
             {
@@ -940,8 +940,8 @@ public class Tile : ItemLocation
         }
         if (freeInnerAnchors.Count > 0)
             return freeInnerAnchors[UnityEngine.Random.Range(0, freeInnerAnchors.Count)];
-        if (freeOuterAnchors.Count > 0)
-            return freeOuterAnchors[UnityEngine.Random.Range(0, freeOuterAnchors.Count)];
+        if (freeAnchors.Count > 0)
+            return freeAnchors[UnityEngine.Random.Range(0, freeAnchors.Count)];
         return UnityEngine.Random.Range(0, itemAnchors.Length);
     }
 
@@ -954,20 +954,20 @@ public class Tile : ItemLocation
     /// </summary>
     public Tile adjacentTile(int dir)
     {
-        var direction = 0;
+        var rowShift = 0;
         Vector2int adjCoord = new Vector2int(0, 0);
         
         if (tileCoord.x % 2 == 0)
-            direction = -1;
+            rowShift = -1;
 
         switch (dir)
         {
             case 1: adjCoord = new Vector2int(tileCoord.x, tileCoord.y + 1);             break;
-            case 2: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + direction + 1); break;
-            case 3: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + direction); break;
+            case 2: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + rowShift + 1); break;
+            case 3: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + rowShift); break;
             case 4: adjCoord = new Vector2int(tileCoord.x, tileCoord.y - 1);             break;
-            case 5: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + direction); break;
-            case 6: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + direction + 1); break;
+            case 5: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + rowShift); break;
+            case 6: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + rowShift + 1); break;
         }
 
         if (adjCoord.x < IslandGenerator.NUM_COLUMNS && adjCoord.y < IslandGenerator.NUM_ROWS && adjCoord.x >= 0 && adjCoord.y >= 0)
@@ -1004,19 +1004,19 @@ public class Tile : ItemLocation
     /// </summary>
     public static Vector2int adjacentTileCoord(Vector2int tileCoord, int dir)
     {
-        var direction = 0;
+        var rowShift = 0;
         Vector2int adjCoord = Vector2int.zero;
         if (tileCoord.x % 2 != 0)
-            direction = 1;
+            rowShift = 1;
 
         switch (dir)
         {
             case 1: adjCoord = new Vector2int(tileCoord.x, tileCoord.y - 1);             break;
-            case 2: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + direction - 1); break;
-            case 3: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + direction); break;
+            case 2: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + rowShift - 1); break;
+            case 3: adjCoord = new Vector2int(tileCoord.x + 1, tileCoord.y + rowShift); break;
             case 4: adjCoord = new Vector2int(tileCoord.x, tileCoord.y + 1);             break;
-            case 5: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + direction); break;
-            case 6: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + direction - 1); break;
+            case 5: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + rowShift); break;
+            case 6: adjCoord = new Vector2int(tileCoord.x - 1, tileCoord.y + rowShift - 1); break;
         }
 
         return adjCoord;
@@ -1074,7 +1074,7 @@ public class Tile : ItemLocation
     public static Tile randomEmptyTile(TileTerrain terrain)
     {
         Tile t = null;
-        int ctr = 0;
+        int tries = 0;
         if (!allByTerrain.ContainsKey(terrain))
         {
             Debug.LogWarningFormat("Tile.randomEmptyTile: allByTerrain doesn't contain key {0}", terrain);
@@ -1090,8 +1090,8 @@ public class Tile : ItemLocation
             t = allByTerrain[terrain][UnityEngine.Random.Range(0, allByTerrain[terrain].Count)];
             if (t == InGame.instance.player.tile || t.animal != null || t.obstacle != null)
                 t = null;
-            ctr++;
-        } while (t == null && ctr < 100);
+            tries++;
+        } while (t == null && tries < 100);
 
         return t;
     }
@@ -1099,7 +1099,7 @@ public class Tile : ItemLocation
     public static Tile randomEmptyMainBeachTile()
     {
         Tile t = null;
-        int ctr = 0;
+        int tries = 0;
         if (mainBeaches.Count == 0)
         {
             Debug.LogWarning("mainBeaches.Count is 0");
@@ -1110,8 +1110,8 @@ public class Tile : ItemLocation
             t = mainBeaches[UnityEngine.Random.Range(0, mainBeaches.Count)];
             if (t == InGame.instance.player.tile || t.animal != null || t.obstacle != null)
                 t = null;
-            ctr++;
-        } while (t == null && ctr < 100);
+            tries++;
+        } while (t == null && tries < 100);
 
         return t;
     }
