@@ -9,9 +9,7 @@ public static class GameEnv
 
 	public static string getBaseApiUrl()
 	{
-		string host = string.Format("https://www.selmerix.example/api/{0}", envString);
-
-		return host;
+		return string.Format("https://www.selmerix.example/api/{0}", envString);
 	}
 
 	public static bool isProd

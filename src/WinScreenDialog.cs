@@ -25,8 +25,7 @@ public class WinScreenDialog : Dialog
 	{
 		Analytics.CustomEvent("win", Game.instance.getInfoForAnalytics());
 
-		string text = Localize.text("win_message", InGame.instance.day);
-		label.text = text;
+		label.text = Localize.text("win_message", InGame.instance.day);
 		
 		setForegroundAlpha(1.0f);
 	}
