@@ -227,7 +227,7 @@ public class MainMenu : GameMode
 		public void facebookPageClicked()
 		{
 			Sound.play("Button");
-			Url.open("facebook");
+			Url.open(Url.FACEBOOK);
 		}
 		
 		public void fbConnectClicked()

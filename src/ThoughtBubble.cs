@@ -35,7 +35,7 @@ public class ThoughtBubble : MonoBehaviour, IPointerClickHandler {
             !lastThoughtBubbleTimer.isExpired ||
             !lastThoughtBubbleTouchTimer.isExpired ||
             InGame.instance.day > 5 ||
-			InGame.instance.difficulty > 0 ||
+			InGame.instance.difficulty > (int)GameplayData.Difficulty.Tutorial ||
 			!Tutorial.hasSeen("minimap"))
 		{
 			return;
