@@ -21,7 +21,7 @@ public class Tile : ItemLocation
     /// by NUM_ROWS, so the declared order of dimensions only lines up when the two counts are
     /// equal.
     /// </summary>
-    private static Tile[,] tile = new Tile[IslandGenerator.NUM_ROWS, IslandGenerator.NUM_COLUMNS];
+    private static Tile[,] grid = new Tile[IslandGenerator.NUM_ROWS, IslandGenerator.NUM_COLUMNS];
 
     public GameObject[] terrainPrefabs;
     [NonSerialized]
@@ -93,10 +93,10 @@ public class Tile : ItemLocation
         {
             for (var x = 0; x < IslandGenerator.NUM_COLUMNS; x++)
             {
-                if (tile[x, y] != null)
+                if (grid[x, y] != null)
                 {
-                    tile[x, y].free();
-                    tile[x, y] = null;
+                    grid[x, y].free();
+                    grid[x, y] = null;
                 }
             }
         }
@@ -179,7 +179,7 @@ public class Tile : ItemLocation
                   || y < 0 || y >= IslandGenerator.NUM_ROWS)
             return null;
 
-        return tile[x, y];
+        return grid[x, y];
     }
 
     public static Tile getTileAtWorldPoint(Vector3 point)
@@ -208,7 +208,7 @@ public class Tile : ItemLocation
             _tileCoord = value;
             pixelCoord = Tile.coordFromTile(_tileCoord);
             transform.localPosition = new Vector3(pixelCoord.x, pixelCoord.y);
-            tile[_tileCoord.x, _tileCoord.y] = this;
+            grid[_tileCoord.x, _tileCoord.y] = this;
         }
     }
     private Vector2int _tileCoord;
@@ -1145,9 +1145,9 @@ public class Tile : ItemLocation
         return false;
     }
 
-    public Vector3 getMiniMapPosition(UnityEngine.UI.RawImage texture)
+    public Vector3 getMiniMapPosition(UnityEngine.UI.RawImage miniMapImage)
     {
-        Vector2 size = texture.rectTransform.sizeDelta;
+        Vector2 size = miniMapImage.rectTransform.sizeDelta;
         // Both axes are scaled by the width, so the map assumes the image has the grid's aspect
         // ratio.
         float adjust = size.x / IslandGenerator.NUM_COLUMNS;
