@@ -223,22 +223,22 @@ public class Item : ItemLocation {
   }
 
   private static Item createItemObject(ItemType type) {
-    GameObject itemNewGO = Instantiate (InGame.instance.itemTemplate);
-    itemNewGO.SetActive (true);
-    itemNewGO.name = type.name;
+    GameObject newItemObject = Instantiate (InGame.instance.itemTemplate);
+    newItemObject.SetActive (true);
+    newItemObject.name = type.name;
 
-    Item itemNewItem = itemNewGO.GetComponent<Item> ();
-    itemNewItem.type = type;
-    itemNewItem.icon.sprite = type.sprite;
-    itemNewItem.setLabel();
-    itemNewItem.createScreenCount.gameObject.SetActive(false);
-    itemNewItem.button.enabled = false;
-    itemNewItem.hideIcon();
+    Item newItem = newItemObject.GetComponent<Item> ();
+    newItem.type = type;
+    newItem.icon.sprite = type.sprite;
+    newItem.setLabel();
+    newItem.createScreenCount.gameObject.SetActive(false);
+    newItem.button.enabled = false;
+    newItem.hideIcon();
 
     // loaded objects overrite this scale value for some reason
-    itemNewItem.transform.localScale = Vector3.one;
+    newItem.transform.localScale = Vector3.one;
 
-    return itemNewItem;
+    return newItem;
   }
 
   public void init(Tile onTile) {
@@ -803,7 +803,7 @@ public class Item : ItemLocation {
     // and restore them in view of the player in the player's tile
     foreach(string tableName in inventoryTableNames) {
       Tile tile = null;
-      Item tileItem = null;
+      Item loadedItem = null;
       Item inItem = null;
       ItemType itemType = null;
       int tileX = 0;
@@ -872,16 +872,16 @@ public class Item : ItemLocation {
           }
         }
 
-        tileItem = Item.create(itemType, bornTime, instanceId, uses, tile, inItem, isDiscovered, locationType);
+        loadedItem = Item.create(itemType, bornTime, instanceId, uses, tile, inItem, isDiscovered, locationType);
         // Only containers are indexed here, so later rows in the same table can be placed inside
         // them.
         if(itemType.containerSpace > 0) {
-          loadedContainerItems.Add(tileItem.id, tileItem);
+          loadedContainerItems.Add(loadedItem.id, loadedItem);
         }
 
         // check mini map after the object is created
         if(isDiscovered) {
-          tileItem.addToMiniMap();
+          loadedItem.addToMiniMap();
         }
 
         if(itemType.itemId == (int) ItemTypeId.TIME_TIKI_ID) {
@@ -921,9 +921,9 @@ public class Item : ItemLocation {
     // 0 .. we have no leftovers
     free();
 
-    List<BOMItem> deconstruct = type.bomSet[0].items;
+    List<BOMItem> materials = type.bomSet[0].items;
 
-    foreach(BOMItem bomItem in deconstruct) {
+    foreach(BOMItem bomItem in materials) {
       ItemType materialType = bomItem.type;
       for(int i = 0; i < bomItem.quantity; i++) {
         Item.create(materialType, materialType.isObstacle ? player.lookTile : player.tile);
@@ -1019,10 +1019,10 @@ public class Item : ItemLocation {
         // Only the free slots are filled. For example, a container with space 4 holding 1 item
         // gets 3 fresh waters.
         int fillCount = item.type.containerSpace - item.itemCount;
-        ItemType FRESH_WATER = ItemType.find((int) ItemTypeId.FRESH_WATER);
+        ItemType freshWaterType = ItemType.find((int) ItemTypeId.FRESH_WATER);
 
         for(int j = 0; j < fillCount; j++) {
-          Item freshWater = Item.create(FRESH_WATER, null);
+          Item freshWater = Item.create(freshWaterType, null);
           freshWater.setLocation(item);
           needsGroundRefresh = true;
         }
