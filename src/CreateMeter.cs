@@ -231,7 +231,7 @@ public class CreateMeter : MonoBehaviour {
         var passedGameTime = 0;
         bool purchasedTimeTiki = false;
         bool didHaveTimeTiki = hasTimeTiki;
-        if (startGameTime > 0f) {
+        if (startGameTime > 0) {
             passedGameTime = InGame.instance.gameTime - startGameTime;
             percentDone = (float)passedGameTime / minutesToCreate;
             elapsed = meterTime * percentDone;
@@ -294,7 +294,7 @@ public class CreateMeter : MonoBehaviour {
     /// offer to craft again.
     /// </summary>
     public void createItemNow(PossibleItem createItem) {
-        ItemType collapseProgramType = null;
+        ItemType injuringType = null;
 
         List<Item> newItems = new List<Item>();
         int bomSetIndex = createItem.bomSetIndex;
@@ -345,8 +345,8 @@ public class CreateMeter : MonoBehaviour {
                             }
                             // Only the first ingredient that rolls under its injuryChance sets the
                             // injury applied after creation.
-                            if (collapseProgramType == null && UnityEngine.Random.Range(0, 100) < bomItem.type.injuryChance) {
-                                collapseProgramType = bomItem.type;
+                            if (injuringType == null && UnityEngine.Random.Range(0, 100) < bomItem.type.injuryChance) {
+                                injuringType = bomItem.type;
                             }
                             break;
                         }
@@ -400,8 +400,8 @@ public class CreateMeter : MonoBehaviour {
         if (bomSetIndex > -1 && createItem.type.bomSet.Count > 0 && createItem.type.bomSet[bomSetIndex].createSoundTerm != string.Empty) {
             Sound.play(createItem.type.bomSet[bomSetIndex].createSoundTerm);
         }
-        if (collapseProgramType != null) {
-            player.injury(collapseProgramType.injury, collapseProgramType.injuryAmount);
+        if (injuringType != null) {
+            player.injury(injuringType.injury, injuringType.injuryAmount);
         }
 
         if (player.lookTile.hasObstacle) {
@@ -409,7 +409,7 @@ public class CreateMeter : MonoBehaviour {
             InGame.instance.player.addLookTileObstacleToMap();
         }
 
-        bool bypassFind = false;
+        bool didAddLooseLiquid = false;
         List<Item> listOfLiquidsInTile = createTile.containerItems.Where(item => item.type.isLiquid).ToList();
 
         // We need to sort these liquids so that the containers that belonged to THIS build get refilled first.
@@ -425,13 +425,13 @@ public class CreateMeter : MonoBehaviour {
                 liquidInItem.setLocation(containerItem);
                 if (!previouslyHadContainer) {
                     Message.show(Localize.text("{0} added to {1}.", liquidInItem.itemNameNoBreaks, containerItem.itemNameNoBreaks));
-                    bypassFind = true;
+                    didAddLooseLiquid = true;
                     continue;
                 }
             } else {
                 if (liquidInItem.type.itemId == (int)ItemTypeId.SOIL_ID) {
                     liquidInItem.free();
-                    if (!bypassFind) {
+                    if (!didAddLooseLiquid) {
                         Message.show(Localize.text("Not enough container space for {0}.", liquidInItem.itemNameNoBreaks));
                     }
                     continue;
@@ -475,11 +475,11 @@ public class CreateMeter : MonoBehaviour {
         if (createItem.bomSetIndex > -1 && !createItem.type.isObstacle) {
             foreach (PossibleItem possibleItem in InGame.instance.createList.possibleItems) {
                 if (possibleItem.type == createItem.type && possibleItem.bomSetIndex == createItem.bomSetIndex && possibleItem.isReadyToCreate) {
-                    bool isTrue = true;
+                    bool canStoreAnother = true;
                     if (createItem.type.isLiquid) {
-                        isTrue = findContainerForLiquid(player.tile, createItem.type) != null;
+                        canStoreAnother = findContainerForLiquid(player.tile, createItem.type) != null;
                     }
-                    if (isTrue) {
+                    if (canStoreAnother) {
                         this.lastCreatedPossibleItem = createItem;
                         GenericDialog.showDialog(Localize.text("Would you like to create another {0}?", createItem.type.localizedNameNoBreaks), Localize.text("No"), Localize.text("Yes"), this.createAnotherItemDialogConfirm, null, true);
                     }
@@ -617,9 +617,9 @@ public class CreateMeter : MonoBehaviour {
                 }
             }
             foreach (Item containerOrBag in containersAndBag) {
-                Item search = searchListForLiquidContainer(containerOrBag.containerItems, itemType);
-                if (search != null) {
-                    return search;
+                Item found = searchListForLiquidContainer(containerOrBag.containerItems, itemType);
+                if (found != null) {
+                    return found;
                 }
             }
         }
