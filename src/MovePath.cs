@@ -22,9 +22,9 @@ public class MovePath
 	/// </summary>
 	public static MovePath find(Tile start, Tile end, bool isWaterOnly=false, bool isForAnimal=false)
 	{
-		MovePath mp = new MovePath();
-		if (mp.findPrivate(start, end, isWaterOnly, isForAnimal)) {
-			return mp;
+		MovePath path = new MovePath();
+		if (path.findPrivate(start, end, isWaterOnly, isForAnimal)) {
+			return path;
 		}
 		return null;
 	}
@@ -41,7 +41,7 @@ public class MovePath
 		float movement;
 		int failsafe = 0;
 		SearchNode node;
-		SearchNode lowFNode = null;
+		SearchNode currentNode = null;
 
 		movement = end.getTerrainMovement(isWaterOnly, isForAnimal);
 		if (movement == 0) {
@@ -52,14 +52,14 @@ public class MovePath
 		}
 
 		searchNodes.Clear();
-		lowFNode = addToOpenedList(start, 0, null, end);
+		currentNode = addToOpenedList(start, 0, null, end);
 
 		while (true)
 		{
 			// Directions 1 to 6 are the six hex neighbours.
 			for (dir=1; dir<7; ++dir)
 			{
-				adjTile = lowFNode.tile.adjacentTile(dir);
+				adjTile = currentNode.tile.adjacentTile(dir);
 				if (adjTile != null)
 				{
 					movement = adjTile.getTerrainMovement(isWaterOnly, isForAnimal);
@@ -68,55 +68,52 @@ public class MovePath
 						node = nodeInList(adjTile);
 						if (node == null)
 						{
-							addToOpenedList(adjTile, movement, lowFNode, end);
+							addToOpenedList(adjTile, movement, currentNode, end);
 						}
-						else if (node.type == NodeType.OPENED && lowFNode.g + movement < node.g) {
+						else if (node.type == NodeType.OPENED && currentNode.g + movement < node.g) {
 							// Added again with the cheaper route, so the open list stays sorted.
 							searchNodes.Remove(node);
-							addToOpenedList(adjTile, movement, lowFNode, end);
+							addToOpenedList(adjTile, movement, currentNode, end);
 						}
 					}
 				}
 			}
 			
-			closeSearchNode(lowFNode);
-			// This reads the property, not the local. Open nodes are kept sorted by g + h ahead of
-			// the closed ones, so the first open node has the lowest estimate.
-			lowFNode = this.lowFNode;
+			closeSearchNode(currentNode);
+			// Open nodes are kept sorted by g + h ahead of the closed ones, so the first open node
+			// has the lowest estimate.
+			currentNode = lowFNode;
 			failsafe ++;
 			// After 1000 expansions the search stops and counts as no route.
 			if (failsafe > 1000) {
-				lowFNode = null;
+				currentNode = null;
 			}
-			if (lowFNode == null) {
+			if (currentNode == null) {
 				break;
 			}
-			if (lowFNode.tile == end) {
+			if (currentNode.tile == end) {
 				break;
 			}
 		}
 
-		if (lowFNode == null) {
+		if (currentNode == null) {
 			return false;
 		}
 		
-		moveTotal = Common.roundToInt(lowFNode.g);
-		PathNode newNode = null;
-		while (lowFNode != null)
+		moveTotal = Common.roundToInt(currentNode.g);
+		while (currentNode != null)
 		{
 			// The start tile is left out, and inserting at the front puts the tiles in order from
 			// next step to end.
-			if (lowFNode.tile != start) {
-				newNode = new PathNode(lowFNode.tile, lowFNode.g);
-				nodes.Insert(0, newNode);
+			if (currentNode.tile != start) {
+				nodes.Insert(0, new PathNode(currentNode.tile, currentNode.g));
 			}
 
-			lowFNode = lowFNode.parent;
-			if (lowFNode == null)
+			currentNode = currentNode.parent;
+			if (currentNode == null)
 			{
 				// The walk back reaches the root last, so the last path node is the end tile.
-				newNode = nodes[nodes.Count - 1];
-				destTile = newNode.tile;
+				destTile = nodes[nodes.Count - 1].tile;
 			}
 		}
 		return true;
@@ -146,7 +143,7 @@ public class MovePath
 		}
 	}
 	
-	private SearchNode addToOpenedList(Tile atile, float terrainMovement, 
+	private SearchNode addToOpenedList(Tile tile, float terrainMovement, 
 		                                       SearchNode parentNode, Tile endTile)
 	{
 		float g;
@@ -159,17 +156,17 @@ public class MovePath
 			g = parentNode.g + terrainMovement;
 		}
 		// use absolute distance  (1 tile = 276 hex distance)
-		h = (Tile.hexDistanceBetweenPoints(atile.tileCoord, endTile.tileCoord, true) / 276f);
+		h = (Tile.hexDistanceBetweenPoints(tile.tileCoord, endTile.tileCoord, true) / 276f);
 
-		SearchNode newNode = new SearchNode(atile, parentNode, g, h, NodeType.OPENED);
+		SearchNode newNode = new SearchNode(tile, parentNode, g, h, NodeType.OPENED);
 		
-		SearchNode tNode;
+		SearchNode otherNode;
 		// The new node goes before the first open node with an equal or larger g + h, so open
 		// nodes stay in ascending order.
 		for (int i=0; i<searchNodes.Count; i++) {
-			tNode = searchNodes[i];
-			if (tNode.type == NodeType.OPENED) {
-				if (tNode.g + tNode.h >= g + h) {
+			otherNode = searchNodes[i];
+			if (otherNode.type == NodeType.OPENED) {
+				if (otherNode.g + otherNode.h >= g + h) {
 					searchNodes.Insert(i, newNode);
 					added = true;
 					break;
