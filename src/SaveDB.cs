@@ -118,7 +118,7 @@ public static class SaveDB
 			return;
 		}
 		Dictionary<string, string> data = new Dictionary<string, string>();
-		for (int i=0; i<4; i++) {
+		for (int i=0; i<SaveSlotScreen.MAX_SAVE_SLOTS; i++) {
 			// A slot missing any table has all its table keys deleted here and is skipped.
 			if (!validateSaveData(i)) {
 				continue;
@@ -238,9 +238,7 @@ public static class SaveDB
 
 	public static string createRow(params string[] columns)
 	{
-		string row = "{" + string.Join(",", columns) + "}";
-
-		return row;
+		return "{" + string.Join(",", columns) + "}";
 	}
 
 	/// <summary>
@@ -313,7 +311,7 @@ public static class SaveDB
 	public static int getMaxGameDays()
 	{
 		int maxDay = 0;
-		for (int i=0; i<4; i++) {
+		for (int i=0; i<SaveSlotScreen.MAX_SAVE_SLOTS; i++) {
 			GameGlobals globals = GameGlobals.load(i);
 			if (globals != null) {
 				maxDay = Mathf.Max(maxDay, globals.day);
