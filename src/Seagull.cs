@@ -71,13 +71,13 @@ public class Seagull : MonoBehaviour
             if (currentTile == null)
             {
                 // Off-map gulls pick a random tile in 0-63 to hide from.
-                currentTile = Tile.getAt(Random.Range(0, 64), Random.Range(0, 64));
+                currentTile = Tile.getAt(Random.Range(0, IslandGenerator.NUM_COLUMNS), Random.Range(0, IslandGenerator.NUM_ROWS));
             }
 
             // Sends the gull to the map corner nearest its tile: coordinate 40 gives round(40 /
             // 64) * 63 = 63, coordinate 20 gives 0.
-            int safeX = Mathf.RoundToInt(currentTile.tileCoord.x / 64f) * 63;
-            int safeY = Mathf.RoundToInt(currentTile.tileCoord.y / 64f) * 63;
+            int safeX = Mathf.RoundToInt(currentTile.tileCoord.x / (float) IslandGenerator.NUM_COLUMNS) * (IslandGenerator.NUM_COLUMNS - 1);
+            int safeY = Mathf.RoundToInt(currentTile.tileCoord.y / (float) IslandGenerator.NUM_ROWS) * (IslandGenerator.NUM_ROWS - 1);
             setGoalTile(Tile.getAt(safeX, safeY));
             isHideMode = true;
         }
@@ -122,10 +122,10 @@ public class Seagull : MonoBehaviour
         Common.setYRotation(rotator, newAngleY, Space.Self);
         Common.setYRotation(shadowRotator, newAngleY, Space.Self);
         
-        Vector3 newPositionDiff = shadowRotator.TransformPoint(Vector3.right * 1f) - transform.position;
-        Vector3 newPosition = newPositionDiff.normalized * FLIGHT_SPEED * Time.deltaTime * 2f * InGame.instance.speedMultiplier;
-        newPosition.z = 0f;
-        transform.Translate(newPosition);
+        Vector3 heading = shadowRotator.TransformPoint(Vector3.right * 1f) - transform.position;
+        Vector3 step = heading.normalized * FLIGHT_SPEED * Time.deltaTime * 2f * InGame.instance.speedMultiplier;
+        step.z = 0f;
+        transform.Translate(step);
         
         // Picks a new goal once within 300 units so the gull keeps circling; in hide mode it keeps
         // flying to the corner.
