@@ -141,8 +141,7 @@ public class Task : MonoBehaviour
     {
         if (isComplete)
         {
-            PossibleItem item = new PossibleItem(itemType, bomIndex);
-            InGame.instance.createMeter.createItem(item);
+            InGame.instance.createMeter.createItem(new PossibleItem(itemType, bomIndex));
         }
         else if (itemType != null)
         {
