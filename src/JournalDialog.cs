@@ -28,8 +28,7 @@ public class JournalDialog : Dialog
         {
             InGame.instance.day - 1
         });
-        string text = Stat.debugYesterdaysStats();
-        this.descriptionLabel.text = text;
+        this.descriptionLabel.text = Stat.debugYesterdaysStats();
     }
 
     public void closeClicked()
