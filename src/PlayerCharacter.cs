@@ -187,15 +187,15 @@ public class PlayerCharacter : LivingThing
                 // Uses real time, so ripple rate ignores game speed.
                 if (Time.realtimeSinceStartup - lastRippleTime >= rippleFrequency)
                 {
-                    GameObject go = (GameObject)Instantiate(waterRipplePrefab, Game.instance.inGame.scrollingParent);
-                    go.transform.localPosition = new Vector3(position.x, position.y, tile.spriteDepth) + (Vector3.up * 40f);
+                    GameObject ripple = Instantiate(waterRipplePrefab, Game.instance.inGame.scrollingParent);
+                    ripple.transform.localPosition = new Vector3(position.x, position.y, tile.spriteDepth) + (Vector3.up * 40f);
                     lastRippleTime = Time.realtimeSinceStartup;
                 }
             }
         }
         else
         {
-            bool isMostNodesRemoved = false;
+            bool hasNextGoal = false;
             
             if (isWalking && movePath != null)
             {
@@ -206,10 +206,10 @@ public class PlayerCharacter : LivingThing
                     movePath.nodes.RemoveAt(0);
                 }
             
-                isMostNodesRemoved = checkNextPathGoal();
+                hasNextGoal = checkNextPathGoal();
             }
             
-            if (!isMostNodesRemoved)
+            if (!hasNextGoal)
             {
                 if (isWalking)
                 {
@@ -472,11 +472,11 @@ public class PlayerCharacter : LivingThing
 	    yield return null;
 	    InGame.instance.timeThrottle = 0.010416667f;
         Animal.cancelMoveTimers();
-	    float minutesToSleep = 8f * 60f;
+	    float minutesToSleep = HOURS_TO_SLEEP * 60f;
 	    float meterTime = InGame.instance.getRealtimeSecondsFromGameTime(minutesToSleep);
 	    // Fire and shelter are sampled once at the start; changes during sleep don't count.
 	    bool nearFire = isNearFire;
-        bool nearStructure = isNearShelter;
+        bool nearShelter = isNearShelter;
 	    float elapsed = 0f;
 	    float percentDone = 0f;
 	    int passedGameTime = 0;
@@ -514,7 +514,7 @@ public class PlayerCharacter : LivingThing
                                 adjustHealth(1);
                             }
                         
-                            if (nearStructure)
+                            if (nearShelter)
                             {
                                 adjustHealth(1);
                             }
@@ -545,9 +545,9 @@ public class PlayerCharacter : LivingThing
     {
         get
         {
-            foreach (Tile tile in tile.allAdjacentTiles())
+            foreach (Tile adjacent in tile.allAdjacentTiles())
             {
-                if (tile.hasObstacle && tile.obstacle.type.isFire)
+                if (adjacent.hasObstacle && adjacent.obstacle.type.isFire)
                 {
                     return true;
                 }
@@ -561,9 +561,9 @@ public class PlayerCharacter : LivingThing
     {
         get
         {
-            foreach (Tile tile in tile.allAdjacentTiles())
+            foreach (Tile adjacent in tile.allAdjacentTiles())
             {
-               if (tile.hasObstacle && tile.obstacle.type.isShelter)
+               if (adjacent.hasObstacle && adjacent.obstacle.type.isShelter)
                {
                     return true;
                 }
@@ -609,9 +609,7 @@ public class PlayerCharacter : LivingThing
                 return true;
             }
             
-            bool hasItemInContainer = hasItemOfType(item.containerItems, type);
-            
-            if (hasItemInContainer)
+            if (hasItemOfType(item.containerItems, type))
             {
                 return true;
             }
@@ -633,7 +631,7 @@ public class PlayerCharacter : LivingThing
             moveDir = tile.directionTo(node.tile);
             // directionTo returns 0 when there is no direction; it falls back to 1 so animation
             // has a valid direction.
-            if (moveDir == 0) moveDir = 1;
+            if (moveDir == (int)Direction.NONE) moveDir = (int)Direction.NORTH;
 
             if (node.tile.getTerrainMovement(false, false) > 0f)
             {
@@ -681,7 +679,7 @@ public class PlayerCharacter : LivingThing
     public bool isEnergetic
     {
         // Lasts 1440 game minutes (one day) after eating the bar; 0 means none was eaten.
-        get { return InGame.instance.energyBarTime > 0 && InGame.instance.gameTime - InGame.instance.energyBarTime < 1440; }
+        get { return InGame.instance.energyBarTime > 0 && InGame.instance.gameTime - InGame.instance.energyBarTime < InGame.TIME_UNITS_PER_DAY; }
     }
     
     /// <summary>
