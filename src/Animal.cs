@@ -84,7 +84,7 @@ public class Animal : LivingThing
         animal.instanceId = instanceId;
         animal.type = type;
         // Direction 3 is only a starting facing; the first path step overwrites it.
-        animal.moveDir = 3;
+        animal.moveDir = (int)Direction.SOUTHEAST;
         animal.walkSpeed = NORMAL_SPEED;
         animal.mood = Mood.NORMAL;
         animal.tilePosition = new Vector2int(tileX, tileY);
@@ -243,11 +243,11 @@ public class Animal : LivingThing
                 var tilesInRange = tile.surroundingTilesInclusive(6);
                 // Stops at the first food tile in iteration order, even if no path to it exists;
                 // the walk then falls back to a random neighbour.
-                foreach (var t in tilesInRange)
+                foreach (var nearbyTile in tilesInRange)
                 {
-                    if (t.hasFood() && t.isSafeForAnimal)
+                    if (nearbyTile.hasFood() && nearbyTile.isSafeForAnimal)
                     {
-                        var path = MovePath.find(tile, t);
+                        var path = MovePath.find(tile, nearbyTile);
                         if (path != null)
                         {
                             destinationTile = path.nodes[0].tile;
@@ -333,11 +333,11 @@ public class Animal : LivingThing
         {
             // Flight picks a random safe tile, trying the farthest rings (radius 20) down to
             // radius 2, repeated up to 20 rounds, until one has a path.
-            for (int i = 0; movePath == null && i < 20; i++ )
+            for (int round = 0; movePath == null && round < 20; round++ )
             {
-                for (int j = 20; j > 1; j--)
+                for (int radius = 20; radius > 1; radius--)
                 {
-                    List<Tile> safeTiles = this.tile.surroundingTiles(j).Where(tile => tile.isSafeForAnimal).ToList();
+                    List<Tile> safeTiles = this.tile.surroundingTiles(radius).Where(ringTile => ringTile.isSafeForAnimal).ToList();
 
                     if (safeTiles.Count == 0) { continue; }
 
@@ -487,7 +487,7 @@ public class Animal : LivingThing
 
             moveDir = tile.directionTo(node.tile);
             // directionTo returns 0 for the same tile; 0 would index flipbook -1.
-            if (moveDir == 0) { moveDir = 1; }  // Animal walks in direction 1 as default when it's idle and acts w/o moving. Can cause weirdness if it's suddenly told to move
+            if (moveDir == (int)Direction.NONE) { moveDir = (int)Direction.NORTH; }  // Animal walks in direction 1 as default when it's idle and acts w/o moving. Can cause weirdness if it's suddenly told to move
 
             if (node.tile.getTerrainMovement(false, true) > 0f)
             {
