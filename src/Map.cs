@@ -164,7 +164,7 @@ public static class Map
         int totalGrowChance = 0;
         List<int> growChances = new List<int>();
 
-        int chanceCountMultiplier = (int)Mathf.Lerp(MIN_GROW_CHANCE, MAX_GROW_CHANCE, 0.35f) * chanceCount;
+        int minTotalGrowChance = (int)Mathf.Lerp(MIN_GROW_CHANCE, MAX_GROW_CHANCE, 0.35f) * chanceCount;
 
         do
         {
@@ -176,7 +176,7 @@ public static class Map
                 growChances.Add(growChance);
                 totalGrowChance += growChance;
             }
-        } while (totalGrowChance < chanceCountMultiplier);
+        } while (totalGrowChance < minTotalGrowChance);
 
         return growChances;
     }
@@ -248,11 +248,11 @@ public static class Map
         Debug.LogFormat("Did {0} tries at making a map.", i);
 
         // Now lets create our random items and save our map.
-        Dictionary<string, object> obj = new Dictionary<string, object>();
-        List<Dictionary<string, object>> ls = new List<Dictionary<string, object>>();
+        Dictionary<string, object> mapTable = new Dictionary<string, object>();
+        List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
         for (int y = 0; y < MAPHEIGHT; y++)
         {
-            StringBuilder sb = new StringBuilder();
+            StringBuilder terrainDigits = new StringBuilder();
             for (int x = 0; x < MAPWIDTH; x++)
             {
                 Tile tile = Tile.getAt(x, y);
@@ -267,24 +267,24 @@ public static class Map
                     tile.createRandomItem();    
                 }
 
-                sb.Append(string.Format("{0}",(int)tile.terrain));
+                terrainDigits.Append(string.Format("{0}",(int)tile.terrain));
             }
 
-            Dictionary<string, object> mapobj = new Dictionary<string, object>();
-            mapobj.Add("RowNo", y);
-            mapobj.Add("MapRow", sb.ToString());
-            ls.Add(mapobj);
+            Dictionary<string, object> row = new Dictionary<string, object>();
+            row.Add("RowNo", y);
+            row.Add("MapRow", terrainDigits.ToString());
+            rows.Add(row);
         }
 
-        obj.Add("rows", ls);
-        SaveDB.saveTable("Map", InGame.instance.saveSlot, obj);
+        mapTable.Add("rows", rows);
+        SaveDB.saveTable("Map", InGame.instance.saveSlot, mapTable);
 
         // Make sure the beach and ocean are recorded.
         setMainOceanAndBeach();
 
         // Add our lemon trees to the map.
         ItemType lemonTree = ItemType.find("Lemon Tree");
-        for (int i2 = 0; i2 < 3; i2++)
+        for (int planted = 0; planted < 3; planted++)
         {
             Item.createItemOnRandomTile(lemonTree);
         }
@@ -295,11 +295,11 @@ public static class Map
 
     public static void load()
     {
-        List<JSON> json = SaveDB.getTable("Map", InGame.instance.saveSlot);
-        foreach (JSON map in json)
+        List<JSON> rows = SaveDB.getTable("Map", InGame.instance.saveSlot);
+        foreach (JSON row in rows)
         {
-            string mapRow = map.getString("MapRow", string.Empty, true);
-            int rowNo = map.getInt("RowNo", -1);
+            string mapRow = row.getString("MapRow", string.Empty, true);
+            int rowNo = row.getInt("RowNo", -1);
 
             for (int i = 0; i < mapRow.Length; i++)
             {
