@@ -40,16 +40,16 @@ public class MOTDDialog : Dialog
             return;
         }
         MOTDDialog.infos.Clear();
-        JSON[] array = null;
-        string text = MOTDDialog.getBaseImageUrl();
+        JSON[] motdEntries = null;
+        string baseImageUrl = MOTDDialog.getBaseImageUrl();
         if (response != null)
         {
-            array = response.getJsonArray("motd");
+            motdEntries = response.getJsonArray("motd");
         }
         // Missing data or an empty base URL skips the whole feature.
-        if (array == null || array.Length == 0 || text == string.Empty)
+        if (motdEntries == null || motdEntries.Length == 0 || baseImageUrl == string.Empty)
         {
-            if (text == string.Empty)
+            if (baseImageUrl == string.Empty)
             {
                 Debug.LogWarning("Didn't find motd_image_base_url in urls in startup data.");
             }
@@ -60,7 +60,7 @@ public class MOTDDialog : Dialog
             Game.instance.loading.hide();
             return;
         }
-        foreach (JSON json in array)
+        foreach (JSON json in motdEntries)
         {
             MOTDInfo motdinfo = new MOTDInfo(json);
             if (motdinfo.shouldShow)
@@ -75,17 +75,12 @@ public class MOTDDialog : Dialog
         }
         else
         {
-            MOTDDialog.infos.Sort(new Comparison<MOTDInfo>(MOTDInfo.sortByPriority));
-            List<MOTDInfo> list = new List<MOTDInfo>();
-            list.Add(MOTDDialog.infos[0]);
-            MOTDDialog.infos = list;
-            Debug.LogFormat("image url: {0}", new object[]
+            MOTDDialog.infos.Sort(MOTDInfo.sortByPriority);
+            MOTDDialog.infos = new List<MOTDInfo> { MOTDDialog.infos[0] };
+            Debug.LogFormat("image url: {0}", baseImageUrl + MOTDDialog.infos[0].imageUrl);
+            Game.instance.loading.download(MOTDDialog.showAfterLoading, new string[]
             {
-                text + MOTDDialog.infos[0].imageUrl
-            });
-            Game.instance.loading.download(new Action<Dictionary<string, WWW>>(MOTDDialog.showAfterLoading), new string[]
-            {
-                text + MOTDDialog.infos[0].imageUrl
+                baseImageUrl + MOTDDialog.infos[0].imageUrl
             });
         }
     }
@@ -151,21 +146,18 @@ public class MOTDDialog : Dialog
                 parameter
             }
         });
-        string text = this.info.message;
+        string message = this.info.message;
         if (this.info.action != null)
         {
-            text = text.Replace("{actionText}", this.info.action.getActionText());
+            message = message.Replace("{actionText}", this.info.action.getActionText());
         }
-        this.label.text = text;
-        this.buttonLabel.text = Localize.text(this.info.buttonText, new object[0]);
+        this.label.text = message;
+        this.buttonLabel.text = Localize.text(this.info.buttonText);
         // With no WWW, or a failed or empty download, the image is hidden and the text shows
         // alone.
         if (this.info.www == null)
         {
-            Debug.LogWarningFormat("MOTDDialog: Didn't find a WWW object for imageUrl {0}", new object[]
-            {
-                this.info.imageUrl
-            });
+            Debug.LogWarningFormat("MOTDDialog: Didn't find a WWW object for imageUrl {0}", this.info.imageUrl);
             this.image.gameObject.SetActive(false);
         }
         else if (this.info.www.error == null && (this.downloadedTexture = this.info.www.textureNonReadable) != null)
