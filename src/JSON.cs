@@ -150,10 +150,10 @@ public class JSON
 		{
 			return defaultValue;
 		}
-		bool flag;
-		if (found.ValueKind == JsonValueKind.String && bool.TryParse(found.GetString(), out flag))
+		bool parsed;
+		if (found.ValueKind == JsonValueKind.String && bool.TryParse(found.GetString(), out parsed))
 		{
-			return flag;
+			return parsed;
 		}
 		double number = asNumber(found, double.NaN);
 		return double.IsNaN(number) ? defaultValue : number != 0;
