@@ -83,12 +83,12 @@ public class AvatarType : ScriptableObject
             displayInfo.Append(this.statInfoString("Appetite", this.appetite));
             displayInfo.Append(this.statInfoString("Flower Healing", this.flowerHealing));
 
-            string value = displayInfo.ToString();
-            if (value == string.Empty) { value = Localize.text(attributeTextIfNoPoints); }
+            string attributeLines = displayInfo.ToString();
+            if (attributeLines == string.Empty) { attributeLines = Localize.text(attributeTextIfNoPoints); }
 
             // Example: walkSpeed 110 and appetite 85 give lines "• +10% Walk Speed" and "• -15%
             // Appetite".
-            return string.Format("{0}:\n{1}", Localize.text("Attributes"), value);
+            return string.Format("{0}:\n{1}", Localize.text("Attributes"), attributeLines);
         }
     }
 
@@ -115,7 +115,7 @@ public class AvatarType : ScriptableObject
         allSorted.AddRange(Resources.LoadAll<AvatarType>("Avatar Types"));
         // Sorted by sortOrder, then by name for ties. Two assets with the same typeId make
         // Dictionary.Add throw.
-        allSorted.Sort(sortById);
+        allSorted.Sort(sortBySortOrder);
 
         foreach (AvatarType type in allSorted)
         {
@@ -138,7 +138,7 @@ public class AvatarType : ScriptableObject
         return type;
     }
 
-    private static int sortById(AvatarType a, AvatarType b)
+    private static int sortBySortOrder(AvatarType a, AvatarType b)
     {
         if (a.sortOrder == b.sortOrder)
         {
