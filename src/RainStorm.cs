@@ -113,8 +113,8 @@ public class RainStorm : MonoBehaviour
             }
         }
         
-        int nextTimeDay = Random.Range(0, 5) + 3;
-        nextTime = time + 1440 * nextTimeDay + Random.Range(0, 1440);
+        int daysUntilNext = Random.Range(0, 5) + 3;
+        nextTime = time + InGame.TIME_UNITS_PER_DAY * daysUntilNext + Random.Range(0, InGame.TIME_UNITS_PER_DAY);
     }
 
     public void cleanup()
