@@ -67,9 +67,9 @@ public class Loading : MonoBehaviour
                 continue;         
             }
 
-            WWWWrapper wwww = new WWWWrapper(url, null);
-            yield return StartCoroutine(wwww.waitToFinish());
-            WWW www = wwww.www;            
+            WWWWrapper wrapper = new WWWWrapper(url, null);
+            yield return StartCoroutine(wrapper.waitToFinish());
+            WWW www = wrapper.www;            
             if (www != null)
             {
                 if (www.error != null)
