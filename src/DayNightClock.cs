@@ -5,14 +5,14 @@ using UnityEngine;
 		public void setClockRotation(int timeOfDay)
 		{
 			// Offset the angle so that 5am is the start of the dial
-			int timeOfDayAdjusted = timeOfDay - Mathf.RoundToInt(5 * 60);
+			int timeOfDayAdjusted = timeOfDay - 5 * 60;
 			if (timeOfDayAdjusted < 0)
 			{
-				timeOfDayAdjusted += 24 * 60;
+				timeOfDayAdjusted += InGame.TIME_UNITS_PER_DAY;
 			}
 
 			// Calculate the percent that has passed since the reset time
-			float percentOfDay = (float)(timeOfDayAdjusted) / (float)(24 * 60);
+			float percentOfDay = (float)(timeOfDayAdjusted) / InGame.TIME_UNITS_PER_DAY;
 
 			transform.localEulerAngles = new Vector3(0, 0, percentOfDay * 360f);
 		}
