@@ -21,10 +21,10 @@ public class SaveSlot : MonoBehaviour {
   /// The rescue line is added only for a positive rescuedDay, at 70% size.
   /// </summary>
   public void setDayLabel (int day, int rescuedDay) {
-    var s = Localize.text("Day {0}", day);
+    var text = Localize.text("Day {0}", day);
     if (rescuedDay > 0) {
-      s += string.Format("\n<size=70%>{0}</size>", Localize.text("Rescued on Day {0}", rescuedDay));
+      text += string.Format("\n<size=70%>{0}</size>", Localize.text("Rescued on Day {0}", rescuedDay));
     }
-    dayLabel.text = s;
+    dayLabel.text = text;
   }
 }
