@@ -327,7 +327,7 @@ public class InGame : GameMode
                 }
             }
 
-            if (player.lookTile.hasObstacle && player.lookTile.obstacle.type.itemId == 105)
+            if (player.lookTile.hasObstacle && player.lookTile.obstacle.type.itemId == (int)ItemTypeId.HUT)
             {
                 Tutorial.show("hut1");
             }
@@ -340,7 +340,7 @@ public class InGame : GameMode
     /// </summary>
     public string getClockText()
     {
-        int timeInWorldClock = (timeOfDay + Mathf.RoundToInt(7 * 60)) % TIME_UNITS_PER_DAY;
+        int timeInWorldClock = (timeOfDay + Mathf.RoundToInt(DAY_START_HOUR * 60)) % TIME_UNITS_PER_DAY;
         float normalizedTime = timeInWorldClock / (float)TIME_UNITS_PER_DAY;
         float hour = Mathf.Lerp(0, 24, normalizedTime);
         int hourInt = Mathf.FloorToInt(hour);
@@ -364,9 +364,9 @@ public class InGame : GameMode
         ServerLog.logFormat("Starting new game. Avatar: {0}", player.avatarType.ToString());
 
         // Create map
-        for (int y = 0; y < 64; y++)
+        for (int y = 0; y < IslandGenerator.NUM_ROWS; y++)
         {
-            for (int x = 0; x < 64; x++)
+            for (int x = 0; x < IslandGenerator.NUM_COLUMNS; x++)
             {
                 Tile.create(x, y, TileTerrain.DEEP_WATER);
             }
@@ -557,9 +557,9 @@ public class InGame : GameMode
         lightTransform.SetParent(lightsParent);
         lightTransform.gameObject.setLayerRecursively(8);
         // Odd columns are shifted half a tile to match the staggered tile layout.
-        float tempX = tile.tileCoord.y;
-        if (tile.tileCoord.x % 2 == 1) tempX += 0.5f;
-        lightTransform.localPosition = new Vector3(tile.tileCoord.x, tempX, 0);
+        float lightY = tile.tileCoord.y;
+        if (tile.tileCoord.x % 2 == 1) lightY += 0.5f;
+        lightTransform.localPosition = new Vector3(tile.tileCoord.x, lightY, 0);
     }
 
     public void save()
