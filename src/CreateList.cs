@@ -112,7 +112,7 @@ public class CreateList : GameMode
         {
             this.cancelTaskButton.SetActive(true);
 
-            if (this.forcedPossibleItems[0].itemId == 14)
+            if (this.forcedPossibleItems[0].itemId == (int)ItemTypeId.FIRE_PIT)
             {
                 Tutorial.show("firePitTask", false);
             }
@@ -245,7 +245,7 @@ public class CreateList : GameMode
     {
         possibleItems.Clear();
 
-        List<ItemType> itemBOMs = ItemType.getItemTypes();
+        List<ItemType> itemTypes = ItemType.getItemTypes();
 
         buildAvailableItemsList();
 
@@ -277,10 +277,10 @@ public class CreateList : GameMode
         bool mediumFireExists = Item.itemExists(ItemType.mediumFire);
         bool largeFireExists = Item.itemExists(ItemType.largeFire);
 
-        foreach (ItemType type in itemBOMs)
+        foreach (ItemType type in itemTypes)
         {
             // Item 71 is left out of the list once rescuedDay is above zero.
-            if (type.itemId == 71 && InGame.instance.rescuedDay > 0)
+            if (type.itemId == (int)ItemTypeId.PHONE_HOME_ID && InGame.instance.rescuedDay > 0)
                 continue;
 
             for (int i = 0; i < type.bomSet.Count; i++)
@@ -352,7 +352,7 @@ public class CreateList : GameMode
 
                     // For the first three days item 14 is always listed, whatever is on hand.
                     if (InGame.instance.day <= 3)
-                        partOfBOMTree |= (type.itemId == 14);
+                        partOfBOMTree |= (type.itemId == (int)ItemTypeId.FIRE_PIT);
                 }
 
                 if (partOfBOMTree)
