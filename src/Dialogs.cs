@@ -116,14 +116,14 @@ public class Dialogs : MonoBehaviour
         // ones.
         if (this.isClosingOrOpening || (this.isShowing && !shouldAddToStack))
         {
-            QueuedDialog item = new QueuedDialog(dialogType, args, callback, shouldAddToStack);
+            QueuedDialog queued = new QueuedDialog(dialogType, args, callback, shouldAddToStack);
             if (shouldAddToStack)
             {
-                this.queue.Insert(0, item);
+                this.queue.Insert(0, queued);
             }
             else
             {
-                this.queue.Add(item);
+                this.queue.Add(queued);
             }
             return;
         }
@@ -163,13 +163,13 @@ public class Dialogs : MonoBehaviour
             "x",
             0,
             "time",
-            0.35f,
+            SHOW_TIME,
             "islocal",
             true,
             "easetype",
             dialog.animInEase
         }));
-        yield return new WaitForSeconds(0.35f);
+        yield return new WaitForSeconds(SHOW_TIME);
         // One extra frame after the tween time, so the tween can land before finishedAnimatingIn
         // runs.
         yield return null;
@@ -222,13 +222,13 @@ public class Dialogs : MonoBehaviour
                 "x",
                 -MobileDevice.effectiveScreenWidth,
                 "time",
-                0.25f,
+                CLOSE_TIME,
                 "islocal",
                 true,
                 "easetype",
                 whatDialog.animOutEase
             }));
-            yield return new WaitForSeconds(0.25f);
+            yield return new WaitForSeconds(CLOSE_TIME);
             Sound.play("Close Menu");
             yield return null;
         }
@@ -291,8 +291,8 @@ public class Dialogs : MonoBehaviour
     private void showMask(bool isShowing)
     {
         // Fade timings match the slide times: 0.35 s in up to 0.63 alpha, 0.25 s out to 0.
-        float to = (!isShowing) ? 0f : 0.63f;
-        float time = (!isShowing) ? 0.25f : 0.35f;
+        float to = (!isShowing) ? 0f : MASK_FULL_ALPHA;
+        float time = (!isShowing) ? CLOSE_TIME : SHOW_TIME;
         iTween.ValueTo(base.gameObject, iTween.Hash(new object[]
         {
             "from",
