@@ -38,9 +38,9 @@ public class AvatarScreen : GameMode
 		//Lock each character that is beyond the player's unlock progress
 		highestFinishedDifficulty = -1;
 		// Scans slots 0 to 3; a slot counts as finished only when rescuedDay is above 0.
-		for (int x = 0; x < 4; x++)
+		for (int slot = 0; slot < SaveSlotScreen.MAX_SAVE_SLOTS; slot++)
 		{
-			GameGlobals gameGlobals = GameGlobals.load(x);
+			GameGlobals gameGlobals = GameGlobals.load(slot);
 			if (gameGlobals != null
 			    && gameGlobals.difficulty > highestFinishedDifficulty
 			    && gameGlobals.rescuedDay > 0)
