@@ -147,58 +147,58 @@ public abstract class LivingThing : MonoBehaviour
         if (!this.isWalking) { this.startAnimation(); }
         this.isWalking = true;
 
-        float dy; // Dy.
-        float dx; // Dx.
+        float newY;
+        float newX;
 
-        // Calculate dx.
+        // Calculate newX.
         if (this.position.x == this.goal.x)
         {
-            dx = this.position.x;
+            newX = this.position.x;
         }
         else
         {
-            dx = this.walkSpeed * 1.1f * Time.deltaTime * LivingThing.GLOBAL_MOVE_SPEED * InGame.instance.speedMultiplier;
+            newX = this.walkSpeed * 1.1f * Time.deltaTime * LivingThing.GLOBAL_MOVE_SPEED * InGame.instance.speedMultiplier;
             // Clamped to the remaining distance so the step never overshoots goal; the exact
             // equality checks above depend on landing on it.
-            dx = Mathf.Min(Mathf.Abs(this.position.x - this.goal.x), dx);
+            newX = Mathf.Min(Mathf.Abs(this.position.x - this.goal.x), newX);
             if (this.position.x > this.goal.x)
             {
-                dx = -dx;
+                newX = -newX;
             }
-            dx = this.position.x + dx;
+            newX = this.position.x + newX;
         }
 
-        // Calculate dy.
+        // Calculate newY.
         if (this.position.y == this.goal.y)
         {
-            dy = this.position.y;
+            newY = this.position.y;
         }
         else
         {
             // If x is already set, then move faster in y.
-            float newDy;
+            float stepY;
             if (this.position.x == this.goal.x)
             {
-                newDy = this.walkSpeed;
+                stepY = this.walkSpeed;
             }
             else
             {
                 // When x still needs to change, y moves at 35% speed.
-                newDy = this.walkSpeed * 0.35f;
+                stepY = this.walkSpeed * 0.35f;
             }
 
             // Do the work.
-            newDy = newDy * Time.deltaTime * GLOBAL_MOVE_SPEED * InGame.instance.speedMultiplier;
-            newDy = Mathf.Min(Mathf.Abs(this.position.y - this.goal.y), newDy);
+            stepY = stepY * Time.deltaTime * GLOBAL_MOVE_SPEED * InGame.instance.speedMultiplier;
+            stepY = Mathf.Min(Mathf.Abs(this.position.y - this.goal.y), stepY);
             // Get relative direction in y.
             if (this.position.y > this.goal.y)
             {
-                newDy = -newDy;
+                stepY = -stepY;
             }
-            dy = this.position.y + newDy;
+            newY = this.position.y + stepY;
         }
 
-        this.position = new Vector2(dx, dy);
+        this.position = new Vector2(newX, newY);
     }
 
     // Determines what tile the animal is on. Also updates the layer so we can overlap animals and have nice looking results.
