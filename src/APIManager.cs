@@ -63,15 +63,14 @@ public class APIManager : MonoBehaviour
 		form.AddField("data", data);
 		string url = apiUrl + "?hash="+hash;
 
-		WWWWrapper wwww = new WWWWrapper(url, form);
-		yield return instance.StartCoroutine(wwww.waitToFinish());
-		WWW www = wwww.www;
+		WWWWrapper wrapper = new WWWWrapper(url, form);
+		yield return instance.StartCoroutine(wrapper.waitToFinish());
+		WWW www = wrapper.www;
 
 		string jsonText = string.Empty;
 		if (www == null)
 		{
-			int timeout = 10;
-			jsonText = "{\"error\":\"Timeout after " + timeout + "\"}";
+			jsonText = "{\"error\":\"Timeout after " + WWWWrapper.TIMEOUT_SECONDS + "\"}";
 		}
 		else if (!string.IsNullOrEmpty(www.error))
 		{
