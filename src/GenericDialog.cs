@@ -19,27 +19,27 @@ public class GenericDialog : Dialog
 
     public static void showDialog(string message, string buttonText0 = "", string buttonText1 = "", DialogCallbackDelegate callback = null, DialogCallbackDelegate preCloseCallback = null, bool shouldAddToStack = true)
     {
-        Color c = SWAPColor.defaultButtonColor;
-        Color c2 = c;
+        Color button0Color = SWAPColor.defaultButtonColor;
+        Color button1Color = button0Color;
         // Colors are picked by comparing the label to the localized "Yes" and "No"; any other
         // label keeps the default color.
-        if (buttonText0 == Localize.text("Yes", new object[0]))
+        if (buttonText0 == Localize.text("Yes"))
         {
-            c = SWAPColor.yesButtonColor;
+            button0Color = SWAPColor.yesButtonColor;
         }
-        if (buttonText1 == Localize.text("Yes", new object[0]))
+        if (buttonText1 == Localize.text("Yes"))
         {
-            c2 = SWAPColor.yesButtonColor;
+            button1Color = SWAPColor.yesButtonColor;
         }
-        if (buttonText0 == Localize.text("No", new object[0]))
+        if (buttonText0 == Localize.text("No"))
         {
-            c = SWAPColor.noButtonColor;
+            button0Color = SWAPColor.noButtonColor;
         }
-        if (buttonText1 == Localize.text("No", new object[0]))
+        if (buttonText1 == Localize.text("No"))
         {
-            c2 = SWAPColor.noButtonColor;
+            button1Color = SWAPColor.noButtonColor;
         }
-        GenericDialog.showDialog(message, new GenericDialog.ButtonOption(buttonText0, c), new GenericDialog.ButtonOption(buttonText1, c2), callback, preCloseCallback, shouldAddToStack);
+        GenericDialog.showDialog(message, new GenericDialog.ButtonOption(buttonText0, button0Color), new GenericDialog.ButtonOption(buttonText1, button1Color), callback, preCloseCallback, shouldAddToStack);
     }
 
     /// <summary>
@@ -72,22 +72,22 @@ public class GenericDialog : Dialog
     public override void init()
     {
         this.label.text = (string)this.args["message"];
-        GenericDialog.ButtonOption buttonOption = this.args["buttonOption0"] as GenericDialog.ButtonOption;
-        GenericDialog.ButtonOption buttonOption2 = this.args["buttonOption1"] as GenericDialog.ButtonOption;
-        string text = buttonOption.text;
-        string text2 = (buttonOption2 != null) ? buttonOption2.text : string.Empty;
-        this.button0Label.text = text;
-        this.button1Label.text = text2;
-        this.button0BG.color = buttonOption.color;
-        if (buttonOption2 != null)
+        GenericDialog.ButtonOption buttonOption0 = this.args["buttonOption0"] as GenericDialog.ButtonOption;
+        GenericDialog.ButtonOption buttonOption1 = this.args["buttonOption1"] as GenericDialog.ButtonOption;
+        string button0Text = buttonOption0.text;
+        string button1Text = (buttonOption1 != null) ? buttonOption1.text : string.Empty;
+        this.button0Label.text = button0Text;
+        this.button1Label.text = button1Text;
+        this.button0BG.color = buttonOption0.color;
+        if (buttonOption1 != null)
         {
-            this.button1BG.color = buttonOption2.color;
+            this.button1BG.color = buttonOption1.color;
         }
         // A button with empty text is hidden. If both are empty, only the close button shows,
         // giving a message-only dialog.
-        this.button0BG.transform.parent.gameObject.SetActive(text != string.Empty);
-        this.button1BG.transform.parent.gameObject.SetActive(text2 != string.Empty);
-        this.closeButton.SetActive(text == string.Empty && text2 == string.Empty);
+        this.button0BG.transform.parent.gameObject.SetActive(button0Text != string.Empty);
+        this.button1BG.transform.parent.gameObject.SetActive(button1Text != string.Empty);
+        this.closeButton.SetActive(button0Text == string.Empty && button1Text == string.Empty);
     }
 
     /// <summary>
@@ -98,10 +98,10 @@ public class GenericDialog : Dialog
     {
         Sound.play("Button");
         this.args["choice"] = choice;
-        DialogCallbackDelegate dialogCallbackDelegate = this.args["preCloseCallback"] as DialogCallbackDelegate;
-        if (dialogCallbackDelegate != null)
+        DialogCallbackDelegate preCloseCallback = this.args["preCloseCallback"] as DialogCallbackDelegate;
+        if (preCloseCallback != null)
         {
-            dialogCallbackDelegate(this.args);
+            preCloseCallback(this.args);
         }
         Dialogs.instance.close();
     }
