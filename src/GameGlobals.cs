@@ -83,7 +83,7 @@ public class GameGlobals
         }
         
         // 1440 minutes per day, rounded up: gameTime 1441 is day 2, and 0 is day 0.
-        day = Mathf.CeilToInt(gameTime / 1440f);
+        day = Mathf.CeilToInt(gameTime / (float)InGame.TIME_UNITS_PER_DAY);
         
         creatingItemId = row.getInt("CreatingItemId", -1);
         creatingItemBOM = row.getInt("CreatingItemBOM", 0);
