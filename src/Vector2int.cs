@@ -65,7 +65,7 @@ public class Vector2int
 		
 		// If parameter cannot be cast to Vector2int return false.
 		Vector2int p = obj as Vector2int;
-		if ((System.Object)p == null) {
+		if (p == null) {
 			return false;
 		}
 		
@@ -76,7 +76,7 @@ public class Vector2int
 	public bool Equals(Vector2int p)
 	{
 		// If parameter is null return false:
-		if ((object)p == null) {
+		if (p == null) {
 			return false;
 		}
 		
