@@ -15,7 +15,6 @@ public class StaticText : MonoBehaviour
 			return;
 		}
 		
-		string loc = Localize.text(localizationKey);
-		textMesh.text = loc;
+		textMesh.text = Localize.text(localizationKey);
 	}
 }
